@@ -1,0 +1,13 @@
+using System.Xml.XPath;
+
+namespace SvgConverter
+{
+    /// <summary>
+    /// Selects which WPF drawing type a conversion produces.
+    /// </summary>
+    public enum ResultMode
+    {
+        DrawingGroup,
+        DrawingImage,
+    }
+}

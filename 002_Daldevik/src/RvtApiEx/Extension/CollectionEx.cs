@@ -1,0 +1,49 @@
+namespace RvtApiEx.Extension
+{
+	using Autodesk.Revit.DB;
+	using Autodesk.Revit.UI;
+	using Daldevik.Rvt.APIUtility;
+	using Daldevik.Utility.Extensions;
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.Windows;
+
+	public static class CollectionEx
+	{
+		private static List<Element> GetFromDocument(Document doc, View v, BuiltInCategory[] bics)
+		{
+			IList<ElementFilter> filterDuctNPipe = new List<ElementFilter>(bics.Count());
+			foreach (var bic in bics)
+			{
+				filterDuctNPipe.Add(new ElementCategoryFilter(bic));
+			}
+
+			LogicalOrFilter fltWall = new LogicalOrFilter(filterDuctNPipe);
+
+			// A null view id means the whole document is searched.
+			var collector = new FilteredElementCollector(doc, v?.Id);
+			collector
+				.WherePasses(fltWall)
+				.WhereElementIsNotElementType();
+			return collector.ToList();
+		}
+		public static List<Element> GetFromView(this Document doc, View v, params BuiltInCategory[] bics)
+		{
+			return GetFromDocument(doc, v, bics);
+		}
+
+
+		public static List<ViewSheet> GetAllSheets(this Document doc)
+		{
+			var result = new List<ViewSheet>();
+
+			ElementClassFilter cffilter = new ElementClassFilter(typeof(ViewSheet));
+			foreach (ViewSheet vs in new FilteredElementCollector(doc).WherePasses(cffilter))
+				result.Add(vs);
+			return result;
+		}
+
+	}
+}
