@@ -42,7 +42,8 @@ namespace Daldevik.Utility
     {
         #region Binding
         Debug,
-        Release
+        Release,
+        NoLog
         #endregion DEFINES
     }
 }

@@ -10,7 +10,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
     using Daldevik.Core.Mvvm.Models;
     using Daldevik.Core.Mvvm.Views;
     using Daldevik.Core.Mvvm.Views.Component;
-    using Daldevik.Database.SQLManager;
+    using static Daldevik.Database.SQLManager;
     using Daldevik.Rvt.APIUtility;
     using Daldevik.Rvt.APIUtility.Extension;
     using Daldevik.Rvt.Core.Revit;
@@ -43,7 +43,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
     using MainPage = Daldevik.Mvvm.Views.MainPage;
     using Point = System.Windows.Point;
 
-    public class IssueSummaryViewModel : ViewModel
+    public partial class IssueSummaryViewModel : ViewModel
     {
         private class MxPoint
         {
@@ -51,7 +51,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
             public double Y { get; set; }
         }
 
-        private void Platform_Initialize()
+        private void Platform_Initialize_Revit()
         {
             SheetLayoutName = "Copy Sheet Name";
         }
@@ -60,7 +60,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
         {
         }
 
-        private void Platform_SetupCommands()
+        private void Platform_SetupCommands_Revit()
         {
             ShowCopyDialogCommand = new DelegateCommand(ShowCopyDialog);
         }
@@ -337,7 +337,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
             set => SetValue(value);
         }
 
-        private void Platform_CopySheetTitle()
+        private void Platform_CopySheetTitle_Revit()
         {
             var rm = new RevitManager(null);
             var val = rm.CopyCurrentViewSheetName();
@@ -468,7 +468,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
             }
         }
 
-        internal void Platform_IssueSummeryLoaded()
+        internal void Platform_IssueSummeryLoaded_Revit()
         {
             SAVisibility = Visibility.Collapsed;
             issueSumView.gridparent.ColumnDefinitions[0].Width = new GridLength(1, GridUnitType.Auto);
@@ -1084,9 +1084,9 @@ namespace Daldevik.Core.Mvvm.ViewModels
                             pageModel.DocumentModel = pdfDocModel;
                             pageModel.ConvertFromDb();
 
-                            // On PreModernVersion the first page is rendered while loading so that
+                            // In the standalone app the first page is rendered while loading so that
                             // a page is visible straight away.
-                            if (i == 0 && Globals.PlatformType == PlatformType.PreModernVersion)
+                            if (i == 0 && Globals.PlatformType == Platform.SA)
                             {
                                 pageModel.Render(true);
                                 IssueControlContext.SetCurrentPdfPage(pageModel);
@@ -1676,7 +1676,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
         {
             // Entry 0 is the fixed "Recent Projects" header. Matching and insertion start after
             // it, so the newest project sits at index 1.
-            var prj = ProjectList.Skip(1).FirstOrDefault(o => o.OriginalModel.ProjectPath.EQ(flProj.ProjectPath));
+            var prj = ProjectList.Skip(1).FirstOrDefault(o => ((FlProject)o.OriginalModel).ProjectPath.EQ(flProj.ProjectPath));
 
             if (prj == null)
             {

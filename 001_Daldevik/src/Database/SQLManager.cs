@@ -2,6 +2,7 @@ using Daldevik.Database.Abstracts;
 using Daldevik.Database.Models;
 using Daldevik.Database.Operations;
 using Daldevik.Database.SQLite;
+using SQLite;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
 using System;

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using System.Runtime.CompilerServices;
 
 namespace Daldevik.Utility

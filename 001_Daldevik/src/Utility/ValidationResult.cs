@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.AutoCAD.ApplicationServices;
-using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace Daldevik.Utility
 {
-    /// <summary>
-    /// Order matters: overall severity is the highest member by numeric value, from Neutral (0) up
-    /// to UI_ScilentInfo.
-    /// </summary>
-    public enum Severity { Neutral=0, AllGood, ScilentIgnore,Info,Warning,Critical,UI_ScilentInfo}
     /// <summary>
     /// Struct holding a reference-type dictionary and list, so copies share messages and data but
     /// each keeps its own severity.

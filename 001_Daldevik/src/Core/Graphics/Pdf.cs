@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Daldevik.Utility.Extensions;
 using PDFLib;
 using SvgConverter;
-using static Daldevik.Core.Graphics.PdfMelbeNix;
 
 namespace Daldevik.Core.Graphics
 {

@@ -18,7 +18,11 @@ namespace Daldevik.Core.Graphics
         Stamp = 0x200,
         Line = 0x0400,
         Polygon = 0x0800,
-        Text = 0x1000
+        Text = 0x1000,
+        StrikeOut = 0x2000,
+        Underline = 0x4000,
+        Squiggly = 0x8000,
+        Widget = 0x10000
 
         #endregion
     }

@@ -1,5 +1,6 @@
 using Daldevik.Database.Attribs;
 using Daldevik.Database.SQLite;
+using SQLite;
 using Daldevik.Utility.Extensions;
 
 namespace Daldevik.Database.Abstracts

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Daldevik.Database.Abstracts;
 using Daldevik.Database.SQLite;
+using SQLite;
 using Daldevik.Utility.Extensions;
 
 namespace Daldevik.Database.Operations

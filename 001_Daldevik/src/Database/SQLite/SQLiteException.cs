@@ -1,4 +1,5 @@
 using System;
+using SQLite;
 using System.Linq;
 
 namespace Daldevik.Database.SQLite

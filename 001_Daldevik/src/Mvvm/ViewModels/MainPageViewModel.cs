@@ -33,7 +33,19 @@ public class MainPageViewModel : ViewModel
     {
     }
 
+    /// <summary>
+    /// Revit and the standalone app use the Windows user name.
+    /// </summary>
     private string Platform_GetUsername()
+    {
+        switch (Globals.PlatformType)
+        {
+            case Platform.ACAD: return Platform_GetUsername_Acad();
+            default: return Environment.UserName;
+        }
+    }
+
+    private string Platform_GetUsername_Acad()
     {
         var acadManager = new ACADManager(null);
         var username = acadManager.GetAdUsername();

@@ -1,5 +1,6 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Daldevik.Acad.Core.ACAD;
+using Daldevik.Core.Mvvm.ViewModels;
 using Daldevik.Core.Mvvm.Views;
 using Daldevik.Mvvm.ViewModels;
 using Daldevik.Utility;
@@ -25,102 +26,6 @@ namespace Daldevik.Mvvm.Views
 	/// </summary>
 	public partial class MainPage : UserControl
 	{
-		/// <summary>
-		/// Wires the docked panel to the host application: global exception handlers, assembly
-		/// resolution, and the drawing open and close events.
-		/// </summary>
-		string currentPlatFormDocument;
-		public static MainPage Instance;
-		public MainPageViewModel ViewModel { get; set; }
-		public MainPage()
-		{
-			Instance = this;
-			// Globals are set before InitializeComponent so that the XAML load can see them.
-			WpfUtil.DefaultResourcePath = @"Mvvm/theme/Generic.xaml";
-			Globals.HasSyncFeature = File.Exists(Path.Combine(FileUtility.GetAssemblyDirectoryPath(), @"..\Sync", "MelbeNix.Sync.exe"));
-			Daldevik.Utility.Mvvm.ViewModels.ViewModel.MainDispatcher = this.Dispatcher;
-			// The resolver is attached only while the XAML loads and is removed straight after.
-			AppDomain.CurrentDomain.AssemblyResolve += WpfUtil.ResolveAssembly;
-
-            WpfUtil.LoadResources(this);
-            InitializeComponent();
-
-			AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
-		}
-		#region Load and Initilaize
-		public void Init()
-		{
-			WpfUtil.ExecutionDirectoryPaths.Add(FileUtility.GetAssemblyDirectoryPath());
-			AppDomain.CurrentDomain.UnhandledException += ExceptionHandler.CurrentDomain_UnhandledException;
-			TaskScheduler.UnobservedTaskException += ExceptionHandler.UnobservedException;
-			Dispatcher.UnhandledException += ExceptionHandler.Application_DispatcherUnhandledException;
-			// Removing before adding keeps the handler from being registered twice.
-			AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
-			AppDomain.CurrentDomain.AssemblyResolve += WpfUtil.ResolveAssembly;
-
-			DataContext = ViewModel = new MainPageViewModel(this);
-			PlatForm_InitializeEvents();
-			// A default project is loaded only when no view is showing yet.
-			if (ViewModel.CurrentView == null)
-			{
-				LoadDefaultProject();
-			}
-
-			AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
-		}
-		#endregion
-
-		public void ReloadView(bool isShown)
-		{
-			try
-			{
-				// When the panel is hidden the markup rendering is cleared; when it is shown again
-				// the summary is reloaded.
-				if (!isShown)
-				{
-					ClearRender();
-				}
-				else
-				{
-					ViewModel?.IssueSummaryContext?.Reload();
-				}
-
-			}
-			catch (System.Exception ex)
-			{
-				// Exceptions are logged and not rethrown, so a failed reload never escapes into
-				// the host.
-				Log.LogException(ex, Severity.Critical, "Undefined Exception", DebugLog.Release);
-			}
-		}
-		public void ClearRender()
-		{
-			if (ViewModel == null)
-				return;
-
-			var issueCtrl = ViewModel.IssueSummaryContext?.IssueControlContext;
-			issueCtrl?.ClearRender();
-		}
-
-		public async void ClearMainPage()
-		{
-			if (ViewModel != null)
-			{
-				ViewModel.Clean();
-				ViewModel = null;
-			}
-
-			// The view model is cleaned before the database manager is disposed, then the temp
-			// folders are cleared and the drawing events are unhooked.
-			Globals.DBManager.Dispose();
-			FileUtility.CleanTempFolders();
-			await PlatForm_Clean();
-			AppDomain.CurrentDomain.UnhandledException -= ExceptionHandler.CurrentDomain_UnhandledException;
-			Dispatcher.UnhandledException -= ExceptionHandler.Application_DispatcherUnhandledException;
-			AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
-			TaskScheduler.UnobservedTaskException -= ExceptionHandler.UnobservedException;
-		}
-
 		void App_BeginQuit(ref bool Cancel)
 		{
 			// Once IsLocked is set, the drawing open and close handlers return early while the
@@ -142,7 +47,7 @@ namespace Daldevik.Mvvm.Views
 
 			if (sView != null && sView.ViewModel.CurrentView != null)
 			{
-				(sView.ViewModel.CurrentView.ViewModel as IssueControlViewModel)?.CheckViewPages();
+				(sView.ViewModel.CurrentView.DataContext as IssueControlViewModel)?.CheckViewPages();
 			}
 		}
 
@@ -159,45 +64,60 @@ namespace Daldevik.Mvvm.Views
 
             if (sView != null && sView.ViewModel.CurrentView != null)
             {
-                (sView.ViewModel.CurrentView.ViewModel as IssueControlViewModel)?.CheckViewPages();
+                (sView.ViewModel.CurrentView.DataContext as IssueControlViewModel)?.CheckViewPages();
             }
         }
 
-		#region ACAD Platform
+		#region Platform
+		private void PlatForm_InitializeEvents()
+		{
+			switch (Globals.PlatformType)
+			{
+				case Platform.ACAD: PlatForm_InitializeEvents_Acad(); break;
+				case Platform.REVIT: PlatForm_InitializeEvents_Revit(); break;
+			}
+		}
 
 		private Task PlatForm_Clean()
+		{
+			switch (Globals.PlatformType)
+			{
+				case Platform.ACAD: return PlatForm_Clean_Acad();
+				case Platform.REVIT: return PlatForm_Clean_Revit();
+				default: return Task.CompletedTask;
+			}
+		}
+
+		private bool Platform_PreLoadDefaultProject()
+		{
+			switch (Globals.PlatformType)
+			{
+				case Platform.ACAD: return Platform_PreLoadDefaultProject_Acad();
+				case Platform.REVIT: return Platform_PreLoadDefaultProject_Revit();
+				default: return true;
+			}
+		}
+		#endregion
+
+		#region ACAD Platform
+
+		private void PlatForm_InitializeEvents_Acad()
+		{
+			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated += DwgOpened;
+			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentDestroyed += DwgClosed;
+			((Autodesk.AutoCAD.Interop.AcadApplication)Autodesk.AutoCAD.ApplicationServices.Core.Application.AcadApplication).BeginQuit += App_BeginQuit;
+		}
+
+		private Task PlatForm_Clean_Acad()
 		{
 			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated -= DwgOpened;
 			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentDestroyed -= DwgClosed;
 			return Task.CompletedTask;
 		}
 
-		private bool Platform_PreLoadDefaultProject()
+		private bool Platform_PreLoadDefaultProject_Acad()
 		{
 			return true;
-		}
-		public void LoadDefaultProject()
-		{
-			if (!Platform_PreLoadDefaultProject())
-				return;
-			if (ViewModel.CurrentView != null)
-			{
-				Core.Mvvm.Views.IssueSummaryView sViewplat = null;
-				// While the settings view is on top, the first view on the stack is taken to be
-				// the issue summary.
-				if (ViewModel.CurrentView is SettingsView)
-					sViewplat = ViewModel.ViewStack.First() as IssueSummaryView;
-				else
-					sViewplat = ViewModel.CurrentView as IssueSummaryView;
-				var control = sViewplat.ViewModel.IssueControlContext;
-				if (control != null)
-				{
-					control.SelectedModel = null;
-					control.CheckViewPages();
-				}
-			}
-			else
-				ViewModel.LoadDefaults();
 		}
 
 		#endregion

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace RvtApiEx.Extension
 {
-    public class Filters
+    public static class Filters
     {
         public class TraceOptions
         {
@@ -20,7 +20,7 @@ namespace RvtApiEx.Extension
         /// <summary>
         /// Trace all elements in projection blocking XYZ in RayDirection in current view
         /// </summary>
-        public static ReferenceWithContext TraceElement(TraceOptions tracop)
+        public static ReferenceWithContext TraceElement(this TraceOptions tracop)
         {
             // Only the nearest hit is returned, or null when the ray hits nothing.
             return (TraceElements(tracop) as System.Collections.Generic.List<ReferenceWithContext> ?? TraceElements(tracop).ToList()).FirstOrDefault() ?? null;

@@ -13,7 +13,7 @@ namespace RvtApiEx.Extension
         /// <param name="pointOnSheet">A point on a given viewport or, if null, the active view</param>
         /// <param name="viewPort">A given viewport or null for active view</param>
         /// <returns>The point in model space</returns>
-        public static XYZ ConvertToModelSpace(this XYZ pointOnSheet, Viewport viewPort)
+        public static XYZ ConvertToModelSpace(this XYZ pointOnSheet, Viewport viewPort = null)
         {
             // With no viewport given, the active view's crop transform is used and no sheet offset
             // is applied.

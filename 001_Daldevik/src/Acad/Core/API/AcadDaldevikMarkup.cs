@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Geometry;
 using Daldevik.Core.Graphics;
-using Daldevik.Core.Mvvm.Controls;
 using Daldevik.Core.Mvvm.ViewModels;
 using Daldevik.Core.Services.API;
 using Daldevik.Utility.Mvvm;
@@ -13,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using static Daldevik.Core.Graphics.PdfMelbeNix;
 
 namespace Daldevik.Acad.Core.API
 {

@@ -7,8 +7,9 @@ namespace Daldevik.Core.Graphics.Models
     /// Holds a named rectangle together with the PDF page it belongs to; the page can only be
     /// assigned from inside its own assembly.
     /// </summary>
-    public class SheetBlock
+    public partial class SheetBlock
     {
+        public SheetBlock() { }
         public string Name { get; set; }
         public Rect Bounds { get; set; }
         public PdfPage PageModel { get; internal set; }

@@ -8,8 +8,9 @@ namespace Daldevik.Core.Mvvm.Models
 
     using Daldevik.Core.Graphics;
     using Daldevik.Core.Mvvm.ViewModels;
-    using Daldevik.Database.SQLManager;
+    using static Daldevik.Database.SQLManager;
     using Daldevik.Database.SQLite;
+    using SQLite;
     using Daldevik.Database.Attribs;
     using Daldevik.Database.Abstracts;
     using Daldevik.Utility;
@@ -177,7 +178,7 @@ namespace Daldevik.Core.Mvvm.Models
                         // them more than once.
                         DBManager.sq.InsertAll(issues);
                         issueAnnotcount += issues.Count;
-                        if (Globals.PlatformType == PlatformType.Desktop)
+                        if (Globals.PlatformType == Platform.SA)
                             if (!bRendered)
                             {
                                 bRendered = true;
@@ -265,7 +266,7 @@ namespace Daldevik.Core.Mvvm.Models
                 vmControlIssue.ColView.Refresh();
             }));
 
-            if (Globals.PlatformType == PlatformType.Desktop)
+            if (Globals.PlatformType == Platform.SA)
             {
                 var pageModel = batch.Keys.First();
                 pageModel.Render(true);
@@ -323,7 +324,7 @@ namespace Daldevik.Core.Mvvm.Models
             batch.Keys.ForEach(o => o.FKey_PdfDocument = Id);
             DBManager.sq.InsertAll(batch.Keys);
 
-            if (Globals.PlatformType == PlatformType.Desktop)
+            if (Globals.PlatformType == Platform.SA)
             {
                 var pageModel = batch.Keys.First();
                 pageModel.Render(true);

@@ -4,7 +4,6 @@ using Daldevik.Acad.Core.API;
 using Daldevik.Database;
 using Daldevik.Database.Abstracts;
 using Daldevik.Utility;
-using Daldevik.Utility.Misc;
 using Daldevik.Database.Attribs;
 using Autodesk.AutoCAD.BoundaryRepresentation;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -18,7 +17,6 @@ using Daldevik.Acad.Core.ACAD;
 using System.Linq;
 using System.Collections.Generic;
 using Daldevik.Utility.Mvvm.Abstracts;
-using Daldevik.Core.Mvvm.Attribs;
 using Daldevik.Core.Mvvm.Attribes;
 using System.IO;
 using Daldevik.Core.Mvvm.ViewModels;
@@ -30,7 +28,6 @@ using Newtonsoft.Json;
 using System.Drawing.Imaging;
 using System.Windows;
 using ACSMCOMPONENTS24Lib;
-using Daldevik.Utility.Interface;
 using System.ComponentModel;
 using Daldevik.Mvvm.Views;
 using System.Windows.Forms;
@@ -46,12 +43,8 @@ namespace Daldevik.Core.Mvvm.Models
     [SQLTable]
     public partial class PdfPage : AbsCore
     {
-        public SheetBlock TitleBlockModel;
         public ObjectId LayoutId = ObjectId.Null;
-        public PdfDocument DocumentModel;
         public string FilePath = string.Empty;
-        public string ImgNoMarks = "";
-        public double PageScale = -1;
 
         static int ShetSetChangedEvent = int.MinValue;
 
@@ -72,8 +65,6 @@ namespace Daldevik.Core.Mvvm.Models
                     (((dynamic)ssView.ViewModel.CurrentView).ViewModel as IssueControlViewModel)?.CheckViewPages();
             }
         }
-
-        static bool busy = false;
 
         public string SheetSetLayoutName { get; set; }
         public void Platform_Reset()
@@ -298,7 +289,7 @@ namespace Daldevik.Core.Mvvm.Models
 
             return sheetPath;
         }
-        public SheetBlock Platform_GetSheetBlock()
+        public SheetBlock Platform_GetSheetBlock_Acad()
         {
             if (LayoutId == ObjectId.Null) return null;
             var name = string.Empty;
@@ -378,7 +369,7 @@ namespace Daldevik.Core.Mvvm.Models
             return new System.Windows.Point(xScale, yScale);
         }
 
-        public bool Platform_CheckSheetAvailability()
+        public bool Platform_CheckSheetAvailability_Acad()
         {
 
             // A sheet whose layout is not found still counts as available when its sheet set
@@ -391,7 +382,7 @@ namespace Daldevik.Core.Mvvm.Models
             return res;
         }
 
-        internal bool Platform_IsCurrentView()
+        internal bool Platform_IsCurrentView_Acad()
         {
             if (LayoutId == ObjectId.Null)
                 GetRelatedSheet();
@@ -404,210 +395,40 @@ namespace Daldevik.Core.Mvvm.Models
             return LayoutManager.Current.GetLayoutId(LayoutManager.Current.CurrentLayout) == LayoutId;
         }
 
-        public string ImgPath => DocumentModel?.GetImage(Number);
-
-        [Ignore]
-        [FilterAtt("Sheet belongs to current project")]
-        public bool IsMissingSheet
-        { get => GetValue<bool>(); set => SetValue(value); }
-        public int Number { get; set; }
-        public double TitleBlockLeftOffsetX { get; set; }
-        public double TitleBlockTopOffsetY { get; set; }
-        public double PdfTitleBlockWidth { get; set; }
-        public double PdfTitleBlockHeight { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public double XMarginOffset { get; set; }
-        public double YMarginOffset { get; set; }
-
-        [DisplayName("Sheet Number")]
-        [FilterAtt("Sheet Number")]
-        public string SheetNumber
+        #region Platform
+        public SheetBlock Platform_GetSheetBlock()
         {
-            get
+            switch (Globals.PlatformType)
             {
-                if (string.IsNullOrEmpty(Title))
-                    return string.Empty;
-
-                // Titles are split on " - ", for example "A101 - Ground Floor" gives sheet number
-                // "A101" and sheet name "Ground Floor".
-                return Title.GetBefore(" - ");
-            }
-        }
-
-        [DisplayName("Sheet Name")]
-        [FilterAtt("Sheet Name")]
-        public string SheetName
-        {
-            get
-            {
-                if (string.IsNullOrEmpty(Title))
-                    return string.Empty;
-
-                return Title.GetAfter(" - ");
+                case Platform.ACAD: return Platform_GetSheetBlock_Acad();
+                case Platform.REVIT: return Platform_GetSheetBlock_Revit();
+                default: return null;
             }
         }
 
         /// <summary>
-        /// Clearing Width sets parsed to false, so the next Render parses the page again; PageScale
-        /// -1 makes it measure the screen again.
+        /// The standalone app shows every page in its own viewer, so no page misses its sheet.
         /// </summary>
-        internal void Reload()
+        public bool Platform_CheckSheetAvailability()
         {
-            ImgNoMarks = null;
-            TitleBlockModel = null;
-            Width = 0;
-            PageScale = -1;
-
-            Platform_CheckSheetAvailability();
-        }
-
-        /// <summary>
-        /// Deletes this page's issues directly with SQL, using Id as the foreign key.
-        /// </summary>
-        public override void Terminate()
-        {
-            Globals.DBManager.sq.Execute($"Delete from {nameof(Issue)} where {nameof(Issue.FKey_PdfPage)} = {Id}");
-        }
-
-        public override ValidationResult Save()
-        {
-            var res = base.Save();
-            res.AddMessage(this.DocumentModel.AddChild(this));
-            return res;
-        }
-
-        public override void ConvertFromDb()
-        {
-            if (!string.IsNullOrEmpty(BbxJson))
-                Bbx = JsonConvert.DeserializeObject<tpdfrectnet>(BbxJson);
-        }
-
-        public long FKey_PdfDocument { get; set; }
-        public string Title
-        { get => GetValue<string>(); set => SetValue(value); }
-
-        public PDFPageNET PdfNetPage => DocumentModel.GetPage(this);
-
-        /// <summary>
-        /// The page is rendered at 3x, so pixel coordinates are divided by 3 to get PDF points, and
-        /// Y is flipped against Height because PDF Y grows upward. For example, with Height 792, a
-        /// crop Y of 300 px gives top = 792 - 100 = 692.
-        /// </summary>
-        public void EvaluateTitleBlockOffset()
-        {
-            Bitmap baseImg = null;
-            // A cached clean image is loaded again from disk instead of rendering the page twice.
-            if (!string.IsNullOrEmpty(ImgNoMarks))
-                baseImg = Image.FromFile(ImgNoMarks) as Bitmap;
-            else
+            switch (Globals.PlatformType)
             {
-                baseImg = PDFLibWrapper.Render(PdfNetPage, 3);
-                ImgNoMarks = FileUtility.GetTempFile(Folders.Images, FileExtension.img);
-                baseImg.Save(ImgNoMarks);
-            }
-            
-            if (baseImg == null)
-                return;
-            var rect = baseImg.CropWhiteBorder();
-            Bbx = new tpdfrectnet(rect.Left / 3, Height - rect.Bottom / 3, rect.Right / 3, Height - rect.Y / 3);
-            BbxJson = JsonConvert.SerializeObject(Bbx);
-            TitleBlockLeftOffsetX = Bbx.left;
-            TitleBlockTopOffsetY = Height - Bbx.top;
-            PdfTitleBlockWidth = Bbx.Width();
-            PdfTitleBlockHeight = Bbx.Height();
-        }
-
-        public string BbxJson { get; set; }
-        public tpdfrectnet Bbx { get; private set; }
-
-        public void CheckAnnotationBound(PDFPageNET pg)
-        {
-            var pageRect = pg.bBox(false);
-            XMarginOffset = pageRect.left;
-            YMarginOffset = pageRect.top;
-        }
-
-        public override IEnumerable<T> GetChildren<T>(int startIndex = 0, int count = 0)
-        {
-            var list = base.GetChildren<T>(startIndex, count);
-            if (typeof(T) == typeof(Issue))
-            {
-                list.Cast<Issue>().ForEach(o => o.PageModel = this);
-            }
-
-            return list;
-        }
-
-        public void Render(bool withAnnotations)
-        {
-            // The static flag is shared by all pages, so a Render called on any page while another
-            // is rendering returns without drawing.
-            if (busy) return;
-            busy = true;
-            Parse();
-
-            // Drops a cached image entry whose file has been deleted, so it is rendered again
-            // below.
-            if (!string.IsNullOrEmpty(ImgPath) && !File.Exists(ImgPath))
-                DocumentModel.Images.Remove(Number);
-
-            if (PageScale == -1)
-            {
-                // The widest screen is taken as the reference. For example, a working width of
-                // 1920 with a page Width of 612 and zoom 1 gives a scale of about 3.14.
-                var primaryScreen = Screen.AllScreens.Where(o => o.Bounds.Width == Screen.AllScreens.Max(b => b.Bounds.Width)).First();
-                PageScale = primaryScreen.WorkingArea.Width / Width * Settings.Instance.ZoomScale;
-            }
-
-            if (string.IsNullOrEmpty(ImgPath))
-                Render(withAnnotations, PageScale);
-
-            busy = false;
-        }
-
-        public void Render(bool withAnnotations, double scale)
-        {
-            try
-            {
-                var output = PDFLibWrapper.Render(PdfNetPage, scale, withAnnotations);
-                if (output == null) return;
-
-                var path = FileUtility.GetTempFile(Folders.Images, FileExtension.img);
-                // Scale and page number are part of the file name, so images of different pages or
-                // zoom levels do not collide.
-                path = path.Replace(".img", $"_PS{PageScale}-{Number}.img");
-                output.Save(path);
-                output.Dispose();
-                DocumentModel.Images.Add(Number, path);
-            }
-            catch (System.Exception e)
-            {
-                Log.LogException(e, Severity.Critical, "Unable to extract image from pdf", DebugLog.Release);
+                case Platform.ACAD: return Platform_CheckSheetAvailability_Acad();
+                case Platform.REVIT: return Platform_CheckSheetAvailability_Revit();
+                default: IsMissingSheet = false; return true;
             }
         }
 
-        public PDFAnnotationNET GetAnnotation(string id)
+        internal bool Platform_IsCurrentView()
         {
-            return PDFLibWrapper.GetAnnotation(this.PdfNetPage, id);
+            switch (Globals.PlatformType)
+            {
+                case Platform.ACAD: return Platform_IsCurrentView_Acad();
+                case Platform.REVIT: return Platform_IsCurrentView_Revit();
+                default: return true;
+            }
         }
+        #endregion
 
-        internal Bitmap Render(IEnumerable<PDFAnnotationNET> issues, double scaleX, double scaleY)
-        {
-            return PDFLibWrapper.Render(this.PdfNetPage, issues, scaleX, scaleY);
-        }
-
-        /// <summary>
-        /// A page counts as parsed once it has a non-zero width.
-        /// </summary>
-        bool parsed => !(this.Width == 0);
-        internal void Parse()
-        {
-            if (parsed) return;
-            Name = DocumentModel.Document.pageLabel(Number);
-            Width = this.PdfNetPage.Width();
-            Height = this.PdfNetPage.Height();
-            CheckAnnotationBound(this.PdfNetPage);
-        }
     }
 }

@@ -1,4 +1,5 @@
 using Daldevik.Database.SQLite;
+using SQLite;
 using System.ComponentModel;
 
 namespace Daldevik.Core.Mvvm.Models

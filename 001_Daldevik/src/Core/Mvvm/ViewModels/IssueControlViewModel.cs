@@ -1,10 +1,7 @@
-using Daldevik.Core.Cloud.View;
 using Daldevik.Core.Mvvm.ModelViews;
 using Daldevik.Core.Mvvm.Models;
 using Daldevik.Core.Mvvm.Views;
 using Daldevik.Core.Mvvm.Views.Component;
-using Daldevik.Internal.Plugins.ControlsWPF;
-using Daldevik.Internal.Plugins.ControlsWPF.Interfaces;
 using Daldevik.Mvvm.Views;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
@@ -40,11 +37,29 @@ namespace Daldevik.Core.Mvvm.ViewModels
         #endregion Fields
 
 
+        /// <summary>
+        /// The standalone app has no host view, so no sheet name is current.
+        /// </summary>
         public string Platform_GetCurrentViewName()
+        {
+            switch (Globals.PlatformType)
+            {
+                case Platform.ACAD: return Platform_GetCurrentViewName_Acad();
+                case Platform.REVIT: return Platform_GetCurrentViewName_Revit();
+                default: return string.Empty;
+            }
+        }
+
+        private string Platform_GetCurrentViewName_Acad()
         {
             Daldevik.Acad.Core.ACAD.ACADManager manager= new Daldevik.Acad.Core.ACAD.ACADManager(null);          
             
             return manager.GetCurrentViewName();
+        }
+
+        private string Platform_GetCurrentViewName_Revit()
+        {
+            return new Daldevik.Rvt.Core.Revit.RevitManager(null).GetCurrentViewName();
         }
         #region Properties
         public IssueTypeEnum IssueType { get; private set; }
@@ -252,7 +267,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
         private void ZoomToMarkup(IssueModelView selectedModel)
         {
-            if (Globals.PlatformType == PlatformType.NanoCad)
+            if (Globals.PlatformType == Platform.SA)
                 selectedModel.ZoomToIssue(GetParentViewModel<IssueSummaryViewModel>().ImgZoomerControl.ImgZoomer);
             else if (issueDetailView != null)
                 selectedModel.ZoomToIssue(issueDetailView?.ImgZoomer?.ImgZoomer);
@@ -260,8 +275,8 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
         private void RenderPage(IssueModelView selectedModel)
         {
-            // The page image is only needed by the NanoCad zoomer or by an open detail view.
-            if (Globals.PlatformType == PlatformType.NanoCad || issueDetailViewModel != null)
+            // The page image is only needed by the standalone zoomer or by an open detail view.
+            if (Globals.PlatformType == Platform.SA || issueDetailViewModel != null)
             {
                 currentPage = selectedModel.IssueData.PageModel.Number;
                 selectedModel.IssueData.PageModel.Render(true);
@@ -296,11 +311,12 @@ namespace Daldevik.Core.Mvvm.ViewModels
         public override ValidationResult Save()
         {
             issueDetailViewModel?.UpdateSnapShots();
+            var result = new ValidationResult();
             foreach (var modelView in Children)
             {
-                return ((IssueModelView)modelView).IssueData.Save();
+                result.AddMessage(((IssueModelView)modelView).IssueData.Save());
             }
-            return new ValidationResult();
+            return result;
         }
 
         public bool IsShowAll
@@ -569,9 +585,9 @@ namespace Daldevik.Core.Mvvm.ViewModels
                 issueDetailView.ViewModel.ColView = CollectionViewSource.GetDefaultView(Children);
                 issueDetailView.ViewModel.PreviousIndex = CollectionViewSource.GetDefaultView(Children).Cast<IssueModelView>().ToList().IndexOf(SelectedModel);
                 issueDetailView.ViewModel.PreviousCount = issueDetailView.ViewModel.ColView.Cast<IssueModelView>().Count();
-                // On NanoCad, the panel's own zoomer shows the page, so only other platforms load
+                // In the standalone app, the panel's own zoomer shows the page, so only other platforms load
                 // the image here.
-                if (Globals.PlatformType != PlatformType.NanoCad)
+                if (Globals.PlatformType != Platform.SA)
                 {
                     var pageModel = SelectedModel.IssueData.PageModel;
                     pageModel.Render(true);
@@ -654,7 +670,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
                 {
                     if (string.IsNullOrEmpty(pageModel.ImgPath)) return;
                     var imageSource = pageModel.ImgPath.ToImageSource();
-                    if (Globals.PlatformType == PlatformType.NanoCad)
+                    if (Globals.PlatformType == Platform.SA)
                     {
                         (ParentViewModel as IssueSummaryViewModel).ImgZoomerControl.ImgSource = imageSource;
                     }

@@ -1,14 +1,13 @@
 using Daldevik.Core.Mvvm.Models;
 using Daldevik.Core.Mvvm.ModelViews;
 using Daldevik.Core.Mvvm.Views;
-using Daldevik.Core.Style.Style;
+using Daldevik.Utility;
 using Daldevik.Utility.Mvvm;
 using Daldevik.Utility.Mvvm.ModelViews;
 using Daldevik.Utility.Mvvm.ViewModels;
 using Microsoft.VisualStudio.PlatformUI;
 using System;
 using System.ComponentModel;
-using System.Ds.Models;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -25,7 +24,24 @@ public class IssueDetailViewModel : ViewModel, IStatutable
     {
         
     }
+    /// <summary>
+    /// Revit and the standalone app own the window by their main window; PreviewPDF then shows it
+    /// as a dialog.
+    /// </summary>
     private void Plateform_SetExternalWindowSettings(Window win)
+    {
+        switch (Globals.PlatformType)
+        {
+            case Platform.ACAD: Plateform_SetExternalWindowSettings_Acad(win); break;
+            default:
+                win.MinWidth = 300;
+                win.MinHeight = 200;
+                WpfUtil.SetWPFOwnerWindowFor(Globals.MainWindowHandle, win);
+                break;
+        }
+    }
+
+    private void Plateform_SetExternalWindowSettings_Acad(Window win)
     {
         win.MinWidth = 300;
         win.MinHeight = 200;

@@ -1,5 +1,3 @@
-using StatusGroup = Daldevik.Utility.Mvvm.ObservableRangeCollection<Daldevik.Core.Mvvm.ModelViews.StatusModelView>;
-
 namespace Daldevik.Core.Mvvm.ViewModels
 {
 	using Daldevik.Core.Mvvm.Models;
@@ -50,7 +48,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
 			// SetState later calls the parent as IStatutable.
 			if (instance.ParentModelView == null) instance.ParentModelView = parentController as Utility.Mvvm.ModelViews.ModelView;
 
-			instance.StatusesModels = StatusesModels.JSerialize().JDeserialize<StatusGroup>();
+			instance.StatusesModels = StatusesModels.JSerialize().JDeserialize<ObservableRangeCollection<StatusModelView>>();
 			foreach (var stateGroup in instance.StatusesModels)
 			{
 				stateGroup.Statuses.ForEach(o =>

@@ -2,19 +2,15 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Daldevik.Acad.Core.Mvvm.Services;
 using Daldevik.Core.Mvvm.Models;
-using Daldevik.Core.Mvvm.Models.Issue;
 using Daldevik.Core.Mvvm.ModelViews;
 using Daldevik.Core.Mvvm.ViewModels;
 using Daldevik.Core.Mvvm.Views.Component;
-using Daldevik.Mvvm.Services.Interface;
 using Daldevik.Mvvm.Views;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
 using Daldevik.Utility.Mvvm;
 using Microsoft.VisualStudio.PlatformUI;
-using Fl = Daldevik.Core.Mvvm.Models.Fl;
 
 namespace Daldevik.Core.Mvvm.Views
 {

@@ -3,19 +3,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Daldevik.Acad.Core.Mvvm.Services;
 using Daldevik.Core.Mvvm.Models;
-using Daldevik.Core.Mvvm.Models.Issue;
 using Daldevik.Core.Mvvm.Views.Component;
-using Daldevik.Core.Services;
-using Daldevik.Core.Services.Export;
-using Daldevik.Mvvm.Services.Interface;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
 using Autodesk.AutoCAD;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using IssueController =Daldevik.Core.Adjust.IssueController;
 
 namespace Daldevik.Core.Mvvm.Views
 {

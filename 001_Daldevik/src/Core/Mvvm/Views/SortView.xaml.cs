@@ -8,7 +8,6 @@ using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
 using Daldevik.Utility.Mvvm.ViewModels;
 using Daldevik.Utility.Mvvm.Views;
-using Daldevik.Utility.Wpf;
 using System;
 using System.Linq;
 using System.Windows;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Daldevik.Database.SQLite;
+using SQLite;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Reflection;
@@ -77,7 +78,7 @@ namespace Daldevik.Utility.Mvvm.Abstracts
         /// <summary>
         /// Returns default(T) for names never set, or after Clean.
         /// </summary>
-        protected T GetValue<T>(string name)
+        protected T GetValue<T>([CallerMemberName] string name = "")
         {
             if (storedValues.TryGetValue(name, out var v))
             {

@@ -260,12 +260,12 @@ namespace Daldevik.Utility.Mvvm.ViewModels
         }
 
         /// <summary>
-        /// Error severity or higher shows the message and returns false. Lower severities show the
+        /// Critical severity or higher shows the message and returns false. Lower severities show the
         /// uncaptioned message, if any, and return true.
         /// </summary>
         public override bool IsAllGood(ValidationResult res)
         {
-            if (res.GetSeverity() >= Severity.Error)
+            if (res.GetSeverity() >= Severity.Critical)
             {
                 AlertUser(res.GetSeverity().ToString(), res.GetMessage(Severity.UI_ScilentInfo));
                 return false;
@@ -293,7 +293,7 @@ namespace Daldevik.Utility.Mvvm.ViewModels
         /// If the dialog closes without a button, the result is the lowest flag. For example, flags
         /// 1|4 are shown as [4, 1], and closing returns 1.
         /// </summary>
-        public T AskUser<T>(string title, string message, T buttons, MessageIcon icon, FrameworkElement msgView)
+        public T AskUser<T>(string title, string message, T buttons, MessageIcon icon, FrameworkElement msgView = null)
              where T : System.Enum
         {
             var orderedButtons = buttons.GetFlags().OrderByDescending(o => Convert.ChangeType(o, buttons.GetTypeCode()));

@@ -16,6 +16,7 @@ using TaskDialog = Autodesk.Revit.UI.TaskDialog;
 using Daldevik.Utility.Extensions;
 using System.Windows.Threading;
 using Daldevik.Core.Mvvm.ModelViews;
+using Daldevik.Core.Mvvm.ViewModels;
 using ExceptionHandler = Daldevik.Utility.Extensions.EventsEx.ExceptionHandler;
 
 namespace Daldevik.Mvvm.Views
@@ -34,7 +35,7 @@ namespace Daldevik.Mvvm.Views
         /// </summary>
         private string currentPlatFormDocument;
 
-        private void PlatForm_InitializeEvents()
+        private void PlatForm_InitializeEvents_Revit()
         {
             // An unsaved document has an empty PathName, so it compares equal to the no-document
             // value here.
@@ -83,7 +84,7 @@ namespace Daldevik.Mvvm.Views
             }
         }
 
-        private bool Platform_PreLoadDefaultProject()
+        private bool Platform_PreLoadDefaultProject_Revit()
         {
             if (RvtApi.Doc == null)
             {
@@ -98,7 +99,7 @@ namespace Daldevik.Mvvm.Views
             return true;
         }
 
-        private async Task PlatForm_Clean()
+        private async Task PlatForm_Clean_Revit()
         {
             ClearRender();
             // Unsubscribing runs through RvtCommand outside a transaction; DontWait means the

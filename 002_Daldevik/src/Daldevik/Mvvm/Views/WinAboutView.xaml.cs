@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Diagnostics;
 using System.Windows.Forms;
-using Daldevik.License;
 using Daldevik.Utility;
 using RvtApiEx;
 using WButton = System.Windows.Controls.Button;
@@ -43,8 +42,8 @@ namespace Daldevik.Mvvm.Views
             InitializeComponent();
 
             Title = "About MelbeNix";
-            // Owned by the Revit main window, so the dialog stays above it.
-            WpfUtil.SetWPFOwnerWindowFor(RvtApi.UiApp.MainWindowHandle, this);
+            // Owned by the host main window, so the dialog stays above it.
+            WpfUtil.SetWPFOwnerWindowFor(Globals.MainWindowHandle, this);
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
             ResizeMode = ResizeMode.NoResize;

@@ -15,7 +15,6 @@ using MouseButtonEventHandler = System.Windows.Input.MouseButtonEventHandler;
 using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using MouseEventHandler = System.Windows.Input.MouseEventHandler;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using MouseEventExtensions = Daldevik.Utility.Extensions.WindowsEx;
 
 namespace Daldevik.Core.Mvvm.Views.Component
 {

@@ -1,5 +1,4 @@
 using Daldevik.Utility.Extensions;
-using Daldevik.Utility.Interfaces;
 using Daldevik.Utility.Mvvm;
 using Daldevik.Utility.Mvvm.Views;
 using System;

@@ -23,7 +23,7 @@ namespace Daldevik.Core.Mvvm.Views.Component
 
       // On Revit the switches are hidden and nothing is wired, so ViewModel stays null on that
       // platform.
-      if(Globals.PlatformType == AplicationType.Revit)
+      if(Globals.PlatformType == Platform.REVIT)
       {
         Visibility = Visibility.Collapsed;
         return;

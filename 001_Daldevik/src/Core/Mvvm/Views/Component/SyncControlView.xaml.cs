@@ -1,4 +1,4 @@
-using Daldevik.Utility.Wpf;
+using Daldevik.Utility;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -155,8 +155,6 @@ namespace Daldevik.Core.Graphics.Models
             return Bbx;
         }
 
-        public PdfPage PageModel { get; internal set; }
-
         /// <summary>
         /// Recursive: nested family instances are opened and measured the same way, then moved into
         /// the parent's space. Groups are replaced by their members.

@@ -36,7 +36,7 @@ using Daldevik.Mvvm.Views;
 
 namespace Daldevik.Core.Mvvm.ModelViews
 {
-    public class IssueModelView : ModelView, IStatutable
+    public partial class IssueModelView : ModelView, IStatutable
     {
         private const int LineSegmentPointType = 0;
         private const int BezierPointType = 1;
@@ -89,12 +89,12 @@ namespace Daldevik.Core.Mvvm.ModelViews
             set => SetValue(value);
         }
 
-        public void Platform_BlendMarkup()
+        public void Platform_BlendMarkup_Revit()
         {
 
         }
 
-        public void Platform_DisplayMarkup()
+        public void Platform_DisplayMarkup_Revit()
         {
 
         }
@@ -192,7 +192,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
         #region Plateform
 
         
-        private void Platform_UpdateIssueType()
+        private void Platform_UpdateIssueType_Revit()
         {
             // Without a sheet, only annotation issues count as markups, and nothing is marked as
             // family placement.
@@ -213,7 +213,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
             }
 
         }
-        public void Platform_Reload()
+        public void Platform_Reload_Revit()
         {
 
 
@@ -230,13 +230,13 @@ namespace Daldevik.Core.Mvvm.ModelViews
 
         }
 
-        public void Platform_RenderClean()
+        public void Platform_RenderClean_Revit()
         {
             _rvtOps?.Clean();
             _rvtOps = null;
         }
 
-        private async Task Plateform_ShowMarkup()
+        private async Task Plateform_ShowMarkup_Revit()
         {
             if (RvtApi.Doc == null)
             {
@@ -348,7 +348,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
         }
 
 
-        public void Platform_Render()
+        public void Platform_Render_Revit()
         {
             System.Drawing.Bitmap image = null;
             var page = IssueData.PageModel.PdfNetPage;
@@ -409,7 +409,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
         }
         #endregion
 
-        public override void Clean()
+        private void Clean_Revit()
         {
             Platform_RenderClean();
             FileUtility.Delete(ImgPath);
@@ -421,7 +421,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
         /// field. The manager set up here is therefore the one that Platform_RenderClean cleans up.
         /// </summary>
         private RevitManager RvtOps => _rvtOps = new RevitManager(this);
-        internal async Task<System.Drawing.Bitmap> Platform_CaptureImage()
+        internal async Task<System.Drawing.Bitmap> Platform_CaptureImage_Revit()
         {
             return await RvtOps.CaptureImage();
         }
@@ -915,7 +915,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
 
         nint Platform_GetWindowHandle()
         {
-            return Autodesk.Windows.ComponentManager.ApplicationWindow;
+            return Globals.MainWindowHandle;
         }
 
         #region ShowImage command
@@ -944,8 +944,8 @@ namespace Daldevik.Core.Mvvm.ModelViews
 
                 Window wpfWindow = new Window();
                 wpfWindow.Content = snapShotView;
-                // The dialog is owned by the Revit main window, so it stays in front of Revit and
-                // is modal to it.
+                // The dialog is owned by the host main window, so it stays in front of it and is
+                // modal to it.
                 WpfUtil.SetWPFOwnerWindowFor(Platform_GetWindowHandle(), wpfWindow);
                 wpfWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 wpfWindow.Width = 800;

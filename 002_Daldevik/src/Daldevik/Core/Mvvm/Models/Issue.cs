@@ -7,6 +7,7 @@ using Daldevik.Mvvm.Views;
 using Daldevik.Database.Abstracts;
 using Daldevik.Database.Attribs;
 using Daldevik.Database.SQLite;
+using SQLite;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
 using Daldevik.Utility.Mvvm;
@@ -24,19 +25,17 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using DateTime = System.DateTime;
 using Log = Daldevik.Utility.Log;
-using Settings = Daldevik.Core.Settings;
 using Point = System.Windows.Point;
 
 namespace Daldevik.Core.Mvvm.Models
 {
-    [SQLTable]
-    public class Issue : AbsCore
+    public partial class Issue : AbsCore
     {
         /// <summary>
         /// The order of checks matters: a name that starts with one of the listed drawing families
         /// is Draw even when it contains a colon, such as "Basic Wall: Generic".
         /// </summary>
-        private IssueTypeEnum Plateform_GetIssueType()
+        private IssueTypeEnum Plateform_GetIssueType_Revit()
         {
             // Refreshes FamilyAndType from the custom columns first, so the type always follows
             // the current column mapping.

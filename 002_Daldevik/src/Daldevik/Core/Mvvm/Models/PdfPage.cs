@@ -10,6 +10,7 @@ using Daldevik.Database;
 using Daldevik.Database.Abstracts;
 using Daldevik.Database.Attribs;
 using Daldevik.Database.SQLite;
+using SQLite;
 using Daldevik.Rvt.APIUtility;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
@@ -33,8 +34,7 @@ using Log = Daldevik.Utility.Log;
 
 namespace Daldevik.Core.Mvvm.Models
 {
-    [SQLTable]
-    public class PdfPage : AbsCore
+    public partial class PdfPage : AbsCore
     {
         #region Binding
 
@@ -219,15 +219,15 @@ namespace Daldevik.Core.Mvvm.Models
 
         #endregion Public memebers
 
-        public bool Platform_CheckSheetAvailability()
+        public bool Platform_CheckSheetAvailability_Revit()
         {
             IsMissingSheet = RvtApi.Doc.IsFamilyDocument || GetRelatedViewSheet() == null;
             return !IsMissingSheet;
         }
 
-        private async Task<SheetBlock> Platform_GetSheetBlock()
+        private SheetBlock Platform_GetSheetBlock_Revit()
         {
-            return null;
+            return TitleBlockModel;
         }
 
         private async Task<SheetBlock> GetRevitSheetBlock()
@@ -264,7 +264,7 @@ namespace Daldevik.Core.Mvvm.Models
             TitleBlockModel = null;
         }
 
-        internal bool Platform_IsCurrentView()
+        internal bool Platform_IsCurrentView_Revit()
         {
             if (ViewId == null) GetRelatedViewSheet();
 

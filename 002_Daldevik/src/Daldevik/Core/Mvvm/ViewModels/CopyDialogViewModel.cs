@@ -1,5 +1,4 @@
 using System.Windows;
-using Daldevik.Utility.IdentifierExpressions;
 using Daldevik.Utility.Mvvm.ViewModels;
 
 namespace Daldevik.Core.Mvvm.ViewModels;

@@ -1,4 +1,3 @@
-using Daldevik.Configuration.Utilities.Settings;
 using Daldevik.Core.Mvvm.ModelViews;
 using Daldevik.Utility.Mvvm.ViewModels;
 

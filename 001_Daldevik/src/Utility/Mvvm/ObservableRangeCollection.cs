@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+
+namespace Daldevik.Utility.Mvvm
+{
+    /// <summary>
+    /// ObservableCollection with range and dispatcher-bound operations. Views bind to these
+    /// collections, so worker threads change them through Dispatcher.
+    /// </summary>
+    public class ObservableRangeCollection<T> : ObservableCollection<T>
+    {
+        public ObservableRangeCollection() { }
+
+        public ObservableRangeCollection(IEnumerable<T> items) : base(items) { }
+
+        /// <summary>
+        /// The UI dispatcher (ViewModel.MainDispatcher, set by MainPage). Before it is set, the
+        /// calling thread's dispatcher, which runs Invoke inline.
+        /// </summary>
+        public Dispatcher Dispatcher => ViewModels.ViewModel.MainDispatcher ?? Dispatcher.CurrentDispatcher;
+
+        /// <summary>
+        /// Adds all items and raises one Reset notification.
+        /// </summary>
+        public void AddRange(IEnumerable<T> items)
+        {
+            CheckReentrancy();
+            foreach (var item in items)
+                Items.Add(item);
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>
+        /// Clears the collection on the dispatcher thread and waits for it.
+        /// </summary>
+        public void ClearAllItems()
+        {
+            var dispatcher = Dispatcher;
+            if (dispatcher.CheckAccess())
+                Clear();
+            else
+                dispatcher.Invoke(DispatcherPriority.Normal, new Action(Clear));
+        }
+
+        public Task AddItemAsync(T item)
+        {
+            return OnDispatcher(() => Add(item));
+        }
+
+        /// <summary>
+        /// Adds the items one by one on the dispatcher thread; stops when the token is cancelled.
+        /// </summary>
+        public async Task AddItems(IEnumerable<T> items, CancellationTokenSource token)
+        {
+            foreach (var item in items)
+            {
+                if (token?.IsCancellationRequested == true)
+                    break;
+                await OnDispatcher(() => Add(item));
+            }
+        }
+
+        public Task RemoveAsync(T item)
+        {
+            return OnDispatcher(() => Remove(item));
+        }
+
+        /// <summary>
+        /// Runs inline on the dispatcher's own thread, otherwise queues the action on it.
+        /// </summary>
+        Task OnDispatcher(Action action)
+        {
+            var dispatcher = Dispatcher;
+            if (dispatcher.CheckAccess())
+            {
+                action();
+                return Task.CompletedTask;
+            }
+            return dispatcher.InvokeAsync(action).Task;
+        }
+    }
+}
