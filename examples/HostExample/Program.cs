@@ -32,8 +32,8 @@ namespace HostExample
             var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("2024"));
             var ucApp = new UIControlledApplication(uiApp);
             var addin = new ThisApplication();
-            Console.WriteLine("OnStartup: " + addin.OnStartup(ucApp));
-            ucApp.RaiseIdling();
+            Step("OnStartup", () => Console.WriteLine("OnStartup: " + addin.OnStartup(ucApp)));
+            Step("Idling", ucApp.RaiseIdling);
             foreach (string tab in uiApp.RibbonTabNames)
                 foreach (RibbonPanel panel in uiApp.GetRibbonPanels(tab))
                 {
@@ -51,16 +51,20 @@ namespace HostExample
                 Console.WriteLine("Unknown command: " + command);
                 return 2;
             }
-            string message = null;
-            var result = ((IExternalCommand)Activator.CreateInstance(type)).Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
-            Console.WriteLine(command + ": " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
+            var result = Result.Failed;
+            Step(command, () =>
+            {
+                string message = null;
+                result = ((IExternalCommand)Activator.CreateInstance(type)).Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
+                Console.WriteLine(command + ": " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
+            });
             return result == Result.Succeeded ? 0 : 1;
         }
 
         /// <summary>AutoCAD's part: initialize the plug-in, run a [CommandMethod] by its name.</summary>
         public static int RunAcad(string command)
         {
-            ((IExtensionApplication)new Daldevik.Acad.MyPlugin()).Initialize();
+            Step("Initialize", ((IExtensionApplication)new Daldevik.Acad.MyPlugin()).Initialize);
             MethodInfo method = typeof(Daldevik.Acad.MyCommands).GetMethods()
                 .FirstOrDefault(m => m.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName == command);
             if (method == null)
@@ -68,9 +72,27 @@ namespace HostExample
                 Console.WriteLine("Unknown command: " + command);
                 return 2;
             }
-            method.Invoke(null, null);
-            Console.WriteLine(command + ": done");
-            return 0;
+            return Step(command, () => method.Invoke(null, null)) ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Runs one step of the host. Under Mono a step whose code names WPF types cannot even start
+        /// (WPF is missing there); that is printed and the host goes on, as a host would.
+        /// </summary>
+        static bool Step(string name, Action action)
+        {
+            try
+            {
+                action();
+                Console.WriteLine(name + ": done");
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                Console.WriteLine(name + ": stopped: " + inner.GetType().Name + ": " + inner.Message);
+                return false;
+            }
         }
     }
 }

@@ -27,6 +27,8 @@ namespace MelbeNix.Sync.Models
         public string StatusLevel { get; set; }
         public string GroupKey { get; set; }
         public DateTime StatusDate { get; set; }
+        /// <summary>Page units per inch of the markup's page (PDF user space: 72).</summary>
+        public double PageResolusion { get; set; }
     }
 
     /// <summary>

@@ -127,7 +127,7 @@ namespace MelbeNix.Sync.App
                         if (_active == null)
                             return Fail("No active markup.");
                         var m = _active.Model;
-                        var withPath = new MarkupModel { Name = m.Name, Subject = m.Subject, Contents = _active.PathJson, StatusLevel = m.StatusLevel, GroupKey = m.GroupKey, StatusDate = m.StatusDate };
+                        var withPath = new MarkupModel { Name = m.Name, Subject = m.Subject, Contents = _active.PathJson, StatusLevel = m.StatusLevel, GroupKey = m.GroupKey, StatusDate = m.StatusDate, PageResolusion = m.PageResolusion };
                         return Ok(m.Name, new[] { withPath });
                     default:
                         code = 404;
@@ -234,7 +234,7 @@ namespace MelbeNix.Sync.App
                         var subtype = annot.Elements.GetName("/Subtype");
                         if (subtype == "/Popup" || subtype == "/Link" || subtype == "/Widget" || annot.Elements.ContainsKey("/IRT") || !annot.Elements.ContainsKey("/NM"))
                             continue;
-                        var model = new MarkupModel { Name = annot.Elements.GetString("/NM"), Subject = annot.Elements.GetString("/Subj"), Contents = annot.Elements.GetString("/Contents") };
+                        var model = new MarkupModel { Name = annot.Elements.GetString("/NM"), Subject = annot.Elements.GetString("/Subj"), Contents = annot.Elements.GetString("/Contents"), PageResolusion = 72 };
                         markups.Add(new Held { Model = model, PathJson = PathPoints(annot) });
                     }
                 }

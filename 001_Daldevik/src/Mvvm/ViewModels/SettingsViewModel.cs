@@ -15,7 +15,7 @@ using System.Windows.Input;
 
 namespace Daldevik.Mvvm.ViewModels;
 
-public class SettingsViewModel : ViewModel, IStatutable
+public partial class SettingsViewModel : ViewModel, IStatutable
 {
     #region Import Settings
 
@@ -23,7 +23,7 @@ public class SettingsViewModel : ViewModel, IStatutable
     /// The order of these two calls fixes the indices that Platform_UpdateSettings reads back.
     /// Swapping them would store each checkbox into the other setting.
     /// </summary>
-    private void Platform_LoadImportSettings()
+    private void Platform_LoadImportSettings_Acad()
     {
         AddPDFMatcher();
         AddSheetSet();
@@ -63,10 +63,35 @@ public class SettingsViewModel : ViewModel, IStatutable
     /// DisplaySettings is read by position: index 0 must be the PDF matcher item and index 1 the
     /// sheet-set item, in the order Platform_LoadImportSettings adds them.
     /// </summary>
-    private void Platform_UpdateSettings()
+    private void Platform_UpdateSettings_Acad()
     {
         Settings.Instance.PDFMatcher = DisplaySettings[0].Selected;
         Settings.Instance.LookInSheetSets = DisplaySettings[1].Selected;
+    }
+
+    #endregion
+
+    #region Platform
+
+    /// <summary>
+    /// The standalone app has no layouts or sheets to look up, so it lists no import settings.
+    /// </summary>
+    private void Platform_LoadImportSettings()
+    {
+        switch (Globals.PlatformType)
+        {
+            case Platform.ACAD: Platform_LoadImportSettings_Acad(); break;
+            case Platform.REVIT: Platform_LoadImportSettings_Revit(); break;
+        }
+    }
+
+    private void Platform_UpdateSettings()
+    {
+        switch (Globals.PlatformType)
+        {
+            case Platform.ACAD: Platform_UpdateSettings_Acad(); break;
+            case Platform.REVIT: Platform_UpdateSettings_Revit(); break;
+        }
     }
 
     #endregion

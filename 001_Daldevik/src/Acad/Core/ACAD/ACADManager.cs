@@ -80,6 +80,13 @@ namespace Daldevik.Acad.Core.ACAD
         }
 
         /// <summary>
+        /// For calls that need no issue, such as copying the current sheet title.
+        /// </summary>
+        public ACADManager() : this(null)
+        {
+        }
+
+        /// <summary>
         /// Get current absolute view name
         /// </summary>
         /// <returns></returns>

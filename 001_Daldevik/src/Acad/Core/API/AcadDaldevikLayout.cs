@@ -17,7 +17,7 @@ namespace Daldevik.Acad.Core.API
     /// A PDF page bound to an AutoCAD layout. The nested platform class does all the AutoCAD-side
     /// work for this page.
     /// </summary>
-    public class AcadDaldevikLayout : DaldevikPage
+    public partial class AcadDaldevikLayout : DaldevikPage
     {
 
         #region MEMBERS
@@ -53,7 +53,7 @@ namespace Daldevik.Acad.Core.API
         /// AutoCAD implementation of the page platform. It caches the layout extents after the
         /// first read.
         /// </summary>
-        public class AcadDaldevikPlatform : DaldevikPage.DaldevikPlatform
+        public partial class AcadDaldevikPlatform : DaldevikPage.DaldevikPlatform
         {
 
             #region MEMBERS
