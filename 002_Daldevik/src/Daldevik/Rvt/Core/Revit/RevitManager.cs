@@ -319,7 +319,10 @@ namespace Daldevik.Rvt.Core.Revit {
                 report.Model = famins;
             },
             TransactionKind.WithTransaction);
-            report = serviceReport;
+            // The command's own report only replaces this one when the command itself failed, so
+            // the placed instance and a detected duplicate reach the caller.
+            if (serviceReport.IsFailed)
+                report = serviceReport;
             return report;
         }
         private Autodesk.Revit.DB.FamilySymbol GetFamilySymbol() {
