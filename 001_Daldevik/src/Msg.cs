@@ -66,10 +66,12 @@ namespace Daldevik
             return new Licenca { Url = Setting("LicenseServiceUrl"), Path = Setting("LicenseServicePath") };
         }
 
+        // Read once: every licence check asks for several settings.
+        static readonly KeyValueConfigurationCollection s_settings = ConfigurationManager.OpenExeConfiguration(typeof(Msg).Assembly.Location).AppSettings.Settings;
+
         static string Setting(string name)
         {
-            var config = ConfigurationManager.OpenExeConfiguration(typeof(Msg).Assembly.Location);
-            return config.AppSettings.Settings[name]?.Value ?? string.Empty;
+            return s_settings[name]?.Value ?? string.Empty;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Daldevik.Utility.Extensions
         /// </summary>
         public static bool IsEqual(this string a, string b)
         {
-            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+            return a.EQ(b);
         }
 
         /// <summary>
