@@ -58,6 +58,8 @@ namespace HostExample
                 result = ((IExternalCommand)Activator.CreateInstance(type)).Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
                 Console.WriteLine(command + ": " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
             });
+            // Revit goes idle again: what the add-in asked of it through its external event runs now.
+            Step("Idling", uiApp.RaiseIdling);
             return result == Result.Succeeded ? 0 : 1;
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB documents): the in-memory element store, family editing,
-// transactions with failure processing and rollback, element collectors and filters, ray casting, units.
+// transactions with failure processing and rollback, element collectors and filters (OfClass refusing the classes
+// Revit's filter refuses), ray casting, units.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -539,7 +540,11 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public FilteredElementCollector OfClass(Type type) => With(type.IsInstanceOfType);
+        /// <summary>As Revit, refuses the API-only subclasses of CurveElement (such as DetailCurve): collect CurveElement and cast.</summary>
+        public FilteredElementCollector OfClass(Type type) =>
+            typeof(CurveElement).IsAssignableFrom(type) && type != typeof(CurveElement)
+                ? throw new ArgumentException("Input type(" + type.Name + ") is of an element type that exists in the API, but not in Revit's native object model. Try using CurveElement instead.")
+                : With(type.IsInstanceOfType);
         public FilteredElementCollector OfCategory(BuiltInCategory category) => With(e => e.Category?.BuiltInCategory == category);
         public FilteredElementCollector OwnedByView(ElementId viewId) => With(e => e.OwnerViewId == viewId);
         public FilteredElementCollector WherePasses(ElementFilter filter) => With(filter.PassesFilter);

@@ -1,6 +1,8 @@
 // Stand-in for the Revit API (Autodesk.Revit.UI, .UI.Events, .UI.Selection): the add-in interfaces, an application
-// that records ribbon tabs, panels and buttons and registered dockable panes and raises the UI events, UI documents
-// with their open views and zoom, a selection with a queue of points the user will pick, and TaskDialog.
+// that records ribbon tabs, panels and buttons and registered dockable panes and raises the UI events, external
+// events whose handlers run on the next Idling, UI documents with their open views and zoom, a selection with a queue
+// of points the user will pick, and TaskDialog. As Revit, it takes Idling subscriptions only in API context (at
+// startup through UIControlledApplication, and while it raises Idling, where the external events run too).
 // A host creates `new UIApplication(new Application("2024"))` and `new UIControlledApplication(uiApp)`, then calls
 // RaiseIdling/RaiseApplicationClosing, DockablePane.Show/Hide, OpenAndActivateDocument and Selection.PickedPoints.
 using System;
@@ -42,6 +44,65 @@ namespace Autodesk.Revit.UI
     public interface IDockablePaneProvider
     {
         void SetupDockablePane(DockablePaneProviderData data);
+    }
+
+    public interface IExternalEventHandler
+    {
+        void Execute(UIApplication app);
+        string GetName();
+    }
+
+    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+
+    /// <summary>An event that code outside API context raises; Revit runs its handler when it is next idle.</summary>
+    public class ExternalEvent : IDisposable
+    {
+        static readonly List<ExternalEvent> s_raised = new List<ExternalEvent>();
+        readonly IExternalEventHandler _handler;
+        bool _disposed;
+
+        ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
+
+        public bool IsPending { get { lock (s_raised) return s_raised.Contains(this); } }
+
+        public static ExternalEvent Create(IExternalEventHandler handler) =>
+            new ExternalEvent(handler ?? throw new ArgumentNullException(nameof(handler)));
+
+        /// <summary>Asks for the handler to run once at the next Idling; a second raise before then is Pending.</summary>
+        public ExternalEventRequest Raise()
+        {
+            lock (s_raised)
+            {
+                if (_disposed)
+                    return ExternalEventRequest.Denied;
+                if (s_raised.Contains(this))
+                    return ExternalEventRequest.Pending;
+                s_raised.Add(this);
+                return ExternalEventRequest.Accepted;
+            }
+        }
+
+        public void Dispose()
+        {
+            lock (s_raised)
+            {
+                _disposed = true;
+                s_raised.Remove(this);
+            }
+        }
+
+        /// <summary>Runs the handlers raised so far, each once, in the order raised.</summary>
+        internal static void RunRaised(UIApplication app)
+        {
+            List<ExternalEvent> raised;
+            lock (s_raised)
+            {
+                raised = s_raised.ToList();
+                s_raised.Clear();
+            }
+            foreach (var e in raised)
+                e._handler.Execute(app);
+        }
     }
 
     public class ExternalCommandData
@@ -98,13 +159,40 @@ namespace Autodesk.Revit.UI
         /// <summary>Stand-in hook: the names of the tabs created so far.</summary>
         public IList<string> RibbonTabNames => _tabs.ToList();
 
-        public event EventHandler<IdlingEventArgs> Idling;
+        internal EventHandler<IdlingEventArgs> _idling;
+        bool _inApiContext;
+
+        /// <summary>Refused outside API context, as in Revit.</summary>
+        public event EventHandler<IdlingEventArgs> Idling
+        {
+            add { CheckApiContext(); _idling += value; }
+            remove { CheckApiContext(); _idling -= value; }
+        }
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
         public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing;
         public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged;
 
-        /// <summary>Stand-in hook: Revit went idle (the sender of Idling is this UIApplication).</summary>
-        public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
+        /// <summary>Stand-in hook: Revit went idle (the sender of Idling is this UIApplication); the external
+        /// events raised so far run after the Idling handlers, all in API context.</summary>
+        public void RaiseIdling()
+        {
+            _inApiContext = true;
+            try
+            {
+                _idling?.Invoke(this, new IdlingEventArgs());
+                ExternalEvent.RunRaised(this);
+            }
+            finally
+            {
+                _inApiContext = false;
+            }
+        }
+
+        void CheckApiContext()
+        {
+            if (!_inApiContext)
+                throw new InvalidOperationException("Attempting to (un)register an event handler outside of API context.");
+        }
 
         /// <summary>Stand-in hook: Revit is closing.</summary>
         public void RaiseApplicationClosing() => ApplicationClosing?.Invoke(this, new ApplicationClosingEventArgs());
@@ -198,7 +286,8 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication { get; }
         public IntPtr MainWindowHandle => _ui.MainWindowHandle;
 
-        public event EventHandler<IdlingEventArgs> Idling { add => _ui.Idling += value; remove => _ui.Idling -= value; }
+        /// <summary>Taken at startup, where the add-in runs in API context.</summary>
+        public event EventHandler<IdlingEventArgs> Idling { add => _ui._idling += value; remove => _ui._idling -= value; }
 
         public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged
         {

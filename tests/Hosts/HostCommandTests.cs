@@ -23,8 +23,9 @@ namespace Daldevik.Tests.Hosts
     /// </summary>
     public class HostCommandTests
     {
-        // The licence service address Msg reads from Daldevik.dll.config (LicenseServiceUrl).
-        const string ServicePrefix = "http://127.0.0.1:8790/";
+        // The licence service address Msg reads from Daldevik.dll.config (LicenseServiceUrl): the
+        // test output's copy points at a port of the tests' own (Daldevik.Tests.csproj).
+        const string ServicePrefix = "http://127.0.0.1:8791/";
 
         static UIApplication Revit() => new UIApplication(new Autodesk.Revit.ApplicationServices.Application("2024"));
 

@@ -89,26 +89,59 @@ namespace Daldevik.Tests.Hosts
         }
 
         [Fact]
-        public void ModlessCommand_CommitsTheBody_RollsBackOnException()
+        public void ModlessCommand_RunsOnIdling_CommitsTheBody_RollsBackOnException()
         {
-            var command = new RvtModlessCommand();
-            var ok = command.Execute("Draw", t => new RevitDraw().PlaceWall("Generic - 200mm", L(0, 0, 10, 0), _level.Id, null, WallKind.Basic),
-                TransactionKind.WithTransaction).Result;
-            Assert.False(ok.IsFailed);
-
-            var failed = command.Execute("Draw", t =>
+            var ui = RvtApi.UiApp;
+            RvtApi.UcApp = new UIControlledApplication(ui);
+            RvtApi.RvtSys.Setup_ExternalEventHandler();
+            var ok = RvtApi.RvtSys.RvtCommand.Execute("Draw", t => new RevitDraw().PlaceWall("Generic - 200mm", L(0, 0, 10, 0), _level.Id, null, WallKind.Basic),
+                TransactionKind.WithTransaction);
+            var failed = RvtApi.RvtSys.RvtCommand.Execute("Draw", t =>
             {
                 new RevitDraw().PlaceWall("Generic - 200mm", L(0, 5, 10, 5), _level.Id, null, WallKind.Basic);
                 throw new InvalidOperationException("boom");
-            }, TransactionKind.WithTransaction).Result;
-            Assert.True(failed.IsFailed);
-            Assert.Equal("Draw || boom", failed.ErrorMessage);
+            }, TransactionKind.WithTransaction);
+            Assert.False(ok.IsCompleted || failed.IsCompleted);
+            Assert.Empty(new FilteredElementCollector(_doc).OfClass(typeof(Wall)));
+
+            ui.RaiseIdling();
+            Assert.False(ok.Result.IsFailed);
+            Assert.Equal("Draw || boom", failed.Result.ErrorMessage);
             Assert.Single(new FilteredElementCollector(_doc).OfClass(typeof(Wall)));
             Assert.False(_doc.IsModifiable);
 
             RvtApi.UiApp = null;
-            var noDoc = command.Execute("Draw", t => { }, TransactionKind.WithTransaction).Result;
-            Assert.Equal("Draw || No active document.", noDoc.ErrorMessage);
+            var noDoc = RvtApi.RvtSys.RvtCommand.Execute("Draw", t => { }, TransactionKind.WithTransaction);
+            ui.RaiseIdling();
+            Assert.Equal("Draw || No active document.", noDoc.Result.ErrorMessage);
+        }
+
+        [Fact]
+        public void TitleBlock_SkippingTheOuterBorder_MeasuresTheInnerFrame()
+        {
+            var family = _doc.Add(new Family { Name = "A1 Title", FamilyCategory = Category.GetCategory(_doc, BuiltInCategory.OST_TitleBlocks) });
+            var symbol = _doc.Add(new FamilySymbol(family) { Name = "A1" });
+            var famDoc = _doc.EditFamily(family);
+            using (var t = new Transaction(famDoc, "Frame"))
+            {
+                t.Start();
+                var famSheet = ViewSheet.Create(famDoc, ElementId.InvalidElementId);
+                foreach (var (x0, y0, x1, y1) in new[] { (0, 0, 10, 5), (1, 1, 9, 4) })
+                    foreach (var line in new[] { L(x0, y0, x1, y0), L(x1, y0, x1, y1), L(x1, y1, x0, y1), L(x0, y1, x0, y0) })
+                        famDoc.Create.NewDetailCurve(famSheet, line);
+                t.Commit();
+            }
+            using (var t = new Transaction(_doc, "Sheet"))
+            {
+                t.Start();
+                ViewSheet.Create(_doc, symbol.Id);
+                t.Commit();
+            }
+            var titleBlock = new FilteredElementCollector(_doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single();
+            Daldevik.Core.Mvvm.Models.Settings.Instance = new Daldevik.Core.Mvvm.Models.Settings { SkipOuterBorder = true };
+
+            var block = new Daldevik.Core.Graphics.Models.SheetBlock(titleBlock);
+            Assert.True(new XYZ(1, 1, 0).IsAlmostEqualTo(block.Bbx.Min) && new XYZ(9, 4, 0).IsAlmostEqualTo(block.Bbx.Max));
         }
 
         ViewSheet Sheet(string number, string name)

@@ -64,6 +64,7 @@ namespace RvtApiEx
                 // Disposes any earlier command so that repeated setup keeps only one handler.
                 RvtCommand?.Dispose();
                 RvtCommand = new Daldevik.Rvt.APIUtility.RvtModlessCommand();
+                RvtCommand.ExternalEvent = ExternalEvent.Create(RvtCommand);
             }
 
             public static void ShowBalloonTip(string msg)

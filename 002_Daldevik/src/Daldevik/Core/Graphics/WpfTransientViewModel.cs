@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Events;
 using Daldevik.Core.Mvvm.ModelViews;
+using Daldevik.Rvt.APIUtility;
 using Daldevik.Rvt.Core.Revit;
 using Daldevik.Utility;
 using Daldevik.Utility.Extensions;
@@ -54,9 +55,13 @@ namespace Daldevik.Core.Graphics
             }
         }
 
+        /// <summary>
+        /// Revit takes event subscriptions only in API context, so they go through RvtCommand.
+        /// </summary>
         public void InitializeEvents()
         {
-            RvtApi.UiApp.Idling += UiApp_Idling;
+            TaskDelay.DontWait(RvtApi.RvtSys.RvtCommand.Execute("register Idling",
+                t => RvtApi.UiApp.Idling += UiApp_Idling, TransactionKind.WithoutTransaction));
             ((Window)UiView).Closed += Window_Closed;
         }
 
@@ -132,7 +137,8 @@ namespace Daldevik.Core.Graphics
         public override void Clean()
         {
             if (RvtApi.UiApp != null)
-                RvtApi.UiApp.Idling -= UiApp_Idling;
+                TaskDelay.DontWait(RvtApi.RvtSys.RvtCommand.Execute("unregister Idling",
+                    t => RvtApi.UiApp.Idling -= UiApp_Idling, TransactionKind.WithoutTransaction));
             _issueModel = null;
             base.Clean();
         }

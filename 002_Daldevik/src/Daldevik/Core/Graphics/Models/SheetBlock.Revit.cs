@@ -47,7 +47,7 @@ namespace Daldevik.Core.Graphics.Models
             if (sheet == null)
                 return;
 
-            var curves = new FilteredElementCollector(famDoc, sheet.Id).OfClass(typeof(DetailCurve))
+            var curves = new FilteredElementCollector(famDoc, sheet.Id).OfClass(typeof(CurveElement)).OfType<DetailCurve>()
                 .Select(o => new { o.Id, Box = o.get_BoundingBox(sheet) })
                 .Where(o => o.Box != null).ToList();
             if (!curves.Any())
