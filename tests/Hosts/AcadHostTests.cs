@@ -1,9 +1,14 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.GraphicsInterface;
 using Daldevik.Acad.Core.ACAD;
+using Daldevik.Acad.Core.API;
 using Daldevik.Core.Mvvm.Models;
 using Xunit;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
@@ -93,6 +98,37 @@ namespace Daldevik.Tests.Hosts
 
             LayoutManager.Current.SetCurrentLayoutId(_layout);
             Assert.Equal("A101 - Ground Floor", manager.CopyCurrentViewSheetName());
+        }
+
+        /// <summary>
+        /// ACADManager.Draw cannot start under Mono: it reads IssueModelView, whose base ModelView has a
+        /// FrameworkElement field. So the markup transient is made and added as Draw makes and adds it.
+        /// </summary>
+        [Fact]
+        public void MarkupTransient_DrawsTheMarkupImageAtItsOrigin_TransparentOnlyWhenAsked()
+        {
+            using (var bitmap = new Bitmap(40, 20))
+            {
+                bitmap.SetPixel(0, 0, Color.Red);
+                var markup = new AcadDaldevikTransient(new Point3d(110, 60, 0), new Vector3d(80, 0, 0), new Vector3d(0, -40, 0), bitmap);
+                markup.IsTransparent = true;
+
+                var tm = TransientManager.CurrentTransientManager;
+                Assert.True(tm.AddTransient(markup, TransientDrawingMode.DirectTopmost, 0, new IntegerCollection()));
+
+                var drawn = Assert.Single(tm.Drawn(markup).Geometry.Images);
+                Assert.Equal(new Point3d(110, 60, 0), drawn.Position);
+                Assert.Equal(new Vector3d(80, 0, 0), drawn.U);
+                Assert.Equal(new Vector3d(0, -40, 0), drawn.V);
+                Assert.Equal(TransparencyMode.Transparency8Bit, drawn.TransparencyMode);
+                Assert.Equal(40u, drawn.Image.Width);
+                Assert.Equal(20u, drawn.Image.Height);
+                Assert.Equal(Color.Red.ToArgb(), Marshal.ReadInt32(drawn.Image.ImageData));
+
+                markup.IsTransparent = false;
+                tm.UpdateTransient(markup, new IntegerCollection());
+                Assert.Equal(TransparencyMode.TransparencyOff, Assert.Single(tm.Drawn(markup).Geometry.Images).TransparencyMode);
+            }
         }
     }
 }
