@@ -11,7 +11,8 @@ namespace Daldevik.Utility.Mvvm
 {
     /// <summary>
     /// ObservableCollection with range and dispatcher-bound operations. Views bind to these
-    /// collections, so worker threads change them through Dispatcher.
+    /// collections and refuse changes from other threads, so every change made off the
+    /// dispatcher's thread runs on it (the caller waits for it).
     /// </summary>
     public class ObservableRangeCollection<T> : ObservableCollection<T>
     {
@@ -30,6 +31,11 @@ namespace Daldevik.Utility.Mvvm
         /// </summary>
         public void AddRange(IEnumerable<T> items)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                OnDispatcherThread(() => AddRange(items));
+                return;
+            }
             CheckReentrancy();
             foreach (var item in items)
                 Items.Add(item);
@@ -48,6 +54,21 @@ namespace Daldevik.Utility.Mvvm
                 Clear();
             else
                 dispatcher.Invoke(DispatcherPriority.Normal, new Action(Clear));
+        }
+
+        protected override void InsertItem(int index, T item) => OnDispatcherThread(() => base.InsertItem(index, item));
+        protected override void SetItem(int index, T item) => OnDispatcherThread(() => base.SetItem(index, item));
+        protected override void RemoveItem(int index) => OnDispatcherThread(() => base.RemoveItem(index));
+        protected override void MoveItem(int oldIndex, int newIndex) => OnDispatcherThread(() => base.MoveItem(oldIndex, newIndex));
+        protected override void ClearItems() => OnDispatcherThread(base.ClearItems);
+
+        void OnDispatcherThread(Action action)
+        {
+            var dispatcher = Dispatcher;
+            if (dispatcher.CheckAccess())
+                action();
+            else
+                dispatcher.Invoke(DispatcherPriority.Normal, action);
         }
 
         public Task AddItemAsync(T item)

@@ -241,17 +241,29 @@ namespace Daldevik.Core.Mvvm.ModelViews
             }
         }
 
-        /// <summary>
-        /// The standalone app has no host view to capture, so its snapshots carry no image.
-        /// </summary>
         public Task<Bitmap> Platform_CaptureImage()
         {
             switch (Globals.PlatformType)
             {
                 case Platform.ACAD: return Platform_CaptureImage_Acad();
                 case Platform.REVIT: return Platform_CaptureImage_Revit();
-                default: return Task.FromResult<Bitmap>(null);
+                default: return Task.FromResult(Platform_CaptureImage_SA());
             }
+        }
+
+        /// <summary>
+        /// The standalone app's view is its PDF viewer (the summary's ImgZoomer), copied from the
+        /// screen as the hosts copy theirs.
+        /// </summary>
+        private Bitmap Platform_CaptureImage_SA()
+        {
+            var viewer = GetParentViewModel<IssueSummaryViewModel>().ImgZoomerControl;
+            var scale = Daldevik.Utility.Extensions.ImageEx.GetDPIScale(viewer);
+            var corner = viewer.PointToScreen(new System.Windows.Point(0, 0));
+            var bitmap = new Bitmap((int)(viewer.ActualWidth * scale.X), (int)(viewer.ActualHeight * scale.Y));
+            using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+                graphics.CopyFromScreen((int)corner.X, (int)corner.Y, 0, 0, bitmap.Size);
+            return bitmap;
         }
 
         /// <summary>

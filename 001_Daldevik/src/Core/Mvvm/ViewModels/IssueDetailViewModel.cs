@@ -134,7 +134,7 @@ public class IssueDetailViewModel : ViewModel, IStatutable
         {
             if (issueCtrlModel.IsBusy) return;
             UpdateSnapShots();
-            if (Globals.PlatformType != Platform.ACAD) ((IssueDetailView)UiView).switchCtrl.ViewModel.DisplayMarkup = true;
+            if (Globals.PlatformType == Platform.SA) ((IssueDetailView)UiView).switchCtrl.ViewModel.DisplayMarkup = true;
             issueCtrlModel.FilterModels();
             var totalCount = ColView.Cast<IssueModelView>().Count();
 
@@ -199,7 +199,7 @@ public class IssueDetailViewModel : ViewModel, IStatutable
         {
             if (issueCtrlModel.IsBusy) return;
             UpdateSnapShots();
-            if (Globals.PlatformType != Platform.ACAD) ((IssueDetailView)UiView).switchCtrl.ViewModel.DisplayMarkup = true;
+            if (Globals.PlatformType == Platform.SA) ((IssueDetailView)UiView).switchCtrl.ViewModel.DisplayMarkup = true;
             issueCtrlModel.FilterModels();
             // The decrement is clamped, so stepping back from the first issue stays at index 0.
             // For example PreviousIndex 0 stays 0 and PreviousIndex 3 becomes 2.
@@ -268,7 +268,8 @@ public class IssueDetailViewModel : ViewModel, IStatutable
         }
         var dwtailView = (IssueDetailView)UiView;
         this.GetParentViewModel<IssueSummaryViewModel>().Platform_CleanSnapShotView();
-        if (Globals.PlatformType != Platform.ACAD)
+        // The switches are skipped on AutoCAD, and on Revit, where they have no view model (Switches).
+        if (Globals.PlatformType == Platform.SA)
         {
             while (dwtailView.switchCtrl.ViewModel == null) await Task.Delay(10);
             dwtailView.switchCtrl.ViewModel.SelectedModel = SelectedModel;
@@ -509,7 +510,7 @@ public class IssueDetailViewModel : ViewModel, IStatutable
             // Cleared before the await, so a second close request arriving while this one runs
             // returns at the check above.
             IsCompletedEnabled = false;
-            if (Globals.PlatformType != Platform.ACAD) ((IssueDetailView)this.UiView).switchCtrl.ViewModel.DisplayMarkup = true;
+            if (Globals.PlatformType == Platform.SA) ((IssueDetailView)this.UiView).switchCtrl.ViewModel.DisplayMarkup = true;
             await SelectedModel.CloseIssue();
             UpdateSnapShots();
             bool hasIndex = false;

@@ -46,18 +46,22 @@ namespace Daldevik.Core.Mvvm.Views
             var projectHistory = Core.Mvvm.Models.Settings.Instance.ProjectsHistory[Globals.PlatformType];
             if (!string.IsNullOrEmpty(projectHistory))
             {
-                // Newest first by ProjectTime, so AddRecentProject receives them in that order.
+                // Oldest first by ProjectTime: AddRecentProject inserts each at index 1, so the
+                // newest ends on top.
                 foreach (var fp in projectHistory.JDeserialize<IEnumerable<FlProject>>()
-                                         .OrderByDescending(o => o.ProjectTime))
+                                         .OrderBy(o => o.ProjectTime))
                 {
                     this.ViewModel.AddRecentProject(fp);
                 }
             }
         }
 
+        /// <summary>
+        /// The standalone app's Close: closes its window, whose Closing clears the page.
+        /// </summary>
         private void CloseApp(object sender, RoutedEventArgs e)
         {
-            MainPage.Instance.ClearMainPage();
+            Window.GetWindow(this).Close();
         }
     }
 }
