@@ -58,7 +58,9 @@ namespace PDFLib
                     return null;
                 }
                 var v = Numbers(r, 0, 0, 0, 0);
-                return new tpdfrectnet(Math.Min(v[0], v[2]), Math.Min(v[1], v[3]), Math.Max(v[0], v[2]), Math.Max(v[1], v[3]));
+                var p = Page.FromUser.Apply(v[0], v[1], 0);
+                var q = Page.FromUser.Apply(v[2], v[3], 0);
+                return new tpdfrectnet(Math.Min(p.x, q.x), Math.Min(p.y, q.y), Math.Max(p.x, q.x), Math.Max(p.y, q.y));
             }
         }
 
@@ -173,8 +175,8 @@ namespace PDFLib
 
         /// <summary>
         /// One entity per path object of the normal appearance (forms are entered), with the points
-        /// mapped from form space to page space as a viewer places the appearance: /Matrix, then the
-        /// transformed /BBox fitted onto /Rect.
+        /// mapped from form space to page space as a viewer places the appearance: /Matrix and the
+        /// page's turn, then the transformed /BBox fitted onto /Rect.
         /// </summary>
         private List<tpdfentitynet> Entities
         {
@@ -191,7 +193,7 @@ namespace PDFLib
                 {
                     return _entities;
                 }
-                var toPage = ToMatrix(ap.Get("Matrix")?.valArray());
+                var toPage = ToMatrix(ap.Get("Matrix")?.valArray()).Times(Page.FromUser);
                 var bbox = Numbers(ap.Get("BBox")?.valArray(), 0, 0, 0, 0);
                 var corners = new[] { toPage.Apply(bbox[0], bbox[1], 0), toPage.Apply(bbox[2], bbox[1], 0), toPage.Apply(bbox[0], bbox[3], 0), toPage.Apply(bbox[2], bbox[3], 0) };
                 double x0 = corners.Min(p => p.x), y0 = corners.Min(p => p.y), x1 = corners.Max(p => p.x), y1 = corners.Max(p => p.y);

@@ -7,15 +7,16 @@ using PdfSharp.Pdf;
 namespace PDFLib
 {
     /// <summary>
-    /// One page. Size and page box are read once from PDFium; PDFium pages are opened per call, so
-    /// annotations stay usable after the page is disposed.
+    /// One page. Size and page matrix are read once from PDFium; PDFium pages are opened per call, so
+    /// annotations stay usable after the page is disposed. Boxes, paths and render areas are in page
+    /// space: the page as a viewer shows it (turned by /Rotate), the page box from 0,0 to width, height.
     /// </summary>
     public class PDFPageNET : IDisposable
     {
         internal readonly PDFDocumentNET Doc;
         internal readonly int Index;
         private double _width, _height;
-        private tpdfrectnet _box;
+        internal tpdfmatrixnet FromUser;
         private readonly PdfPage _page;
         private List<PDFAnnotationNET> _annots;
 
@@ -24,12 +25,12 @@ namespace PDFLib
             Doc = doc;
             Index = index;
             _page = doc.Pdf.Pages[index];
-            _box = new tpdfrectnet();
+            FromUser = new tpdfmatrixnet();
             WithPage(doc.Handle, p =>
             {
                 _width = Pdfium.FPDF_GetPageWidthF(p);
                 _height = Pdfium.FPDF_GetPageHeightF(p);
-                _box = Pdfium.PageBox(p);
+                FromUser = Pdfium.PageMatrix(p);
             });
         }
 
@@ -88,7 +89,7 @@ namespace PDFLib
         /// <summary>The page box, united with every annotation's /Rect when withAnnotations.</summary>
         public tpdfrectnet bBox(bool withAnnotations)
         {
-            var box = new tpdfrectnet(_box.left, _box.bottom, _box.right, _box.top);
+            var box = new tpdfrectnet(0, 0, _width, _height);
             return withAnnotations ? Annotations.Aggregate(box, (b, a) => b.Union(a.Rect)) : box;
         }
 
@@ -102,7 +103,7 @@ namespace PDFLib
             return Annotations[i];
         }
 
-        /// <summary>A w x h image of area (user space, may reach past the page).</summary>
+        /// <summary>A w x h image of area (page space, may reach past the page).</summary>
         public Bitmap render(int w, int h, tpdfrectnet area, bool withAnnots)
         {
             Bitmap result = null;

@@ -90,7 +90,7 @@ namespace PDFLib
         }
 
         /// <summary>
-        /// Renders the area (PDF user space, y up) of a loaded page into a w x h bitmap on white.
+        /// Renders the area (page space, see PDFPageNET) of a loaded page into a w x h bitmap on white.
         /// Call while holding Sync.
         /// </summary>
         internal static unsafe Bitmap Render(IntPtr page, int w, int h, tpdfrectnet area, int flags)
@@ -102,8 +102,9 @@ namespace PDFLib
             var sx = w / (area.right - area.left);
             var sy = h / (area.top - area.bottom);
             var toBitmap = new tpdfmatrixnet { a = sx, d = -sy, e = -area.left * sx, f = area.top * sy };
-            // PDFium puts its own display matrix first; undo it so the whole transform is toBitmap.
-            var m = DisplayMatrix(page).Inverse().Times(toBitmap);
+            // PDFium puts its own display matrix first: PageMatrix, then y flipped by the page height.
+            // Undo the flip so the whole transform from page space is toBitmap.
+            var m = new tpdfmatrixnet { d = -1, f = FPDF_GetPageHeightF(page) }.Times(toBitmap);
             var fm = new FS_MATRIX { a = (float)m.a, b = (float)m.b, c = (float)m.c, d = (float)m.d, e = (float)m.e, f = (float)m.f };
             var clip = new FS_RECTF { left = 0, top = 0, right = w, bottom = h };
             var bmp = FPDFBitmap_Create(w, h, 0);
@@ -133,13 +134,12 @@ namespace PDFLib
         }
 
         /// <summary>
-        /// The matrix PDFium applies before the caller's one in FPDF_RenderPageBitmapWithMatrix:
-        /// user space to the rotated page (origin at the page box corner), then y flipped.
+        /// User space to page space: the page turned by /Rotate, origin at the page box corner.
+        /// PDFium applies this, then y flipped, before the caller's matrix in FPDF_RenderPageBitmapWithMatrix.
         /// </summary>
-        private static tpdfmatrixnet DisplayMatrix(IntPtr page)
+        internal static tpdfmatrixnet PageMatrix(IntPtr page)
         {
             FPDF_GetPageBoundingBox(page, out var b);
-            double h = FPDF_GetPageHeightF(page);
             tpdfmatrixnet p;
             switch (FPDFPage_GetRotation(page))
             {
@@ -148,14 +148,7 @@ namespace PDFLib
                 case 3: p = new tpdfmatrixnet { a = 0, b = 1, c = -1, d = 0, e = b.top, f = -b.left }; break;
                 default: p = new tpdfmatrixnet { e = -b.left, f = -b.bottom }; break;
             }
-            return p.Times(new tpdfmatrixnet { a = 1, d = -1, f = h });
-        }
-
-        /// <summary>The page box (crop box within the media box) in user space.</summary>
-        internal static tpdfrectnet PageBox(IntPtr page)
-        {
-            FPDF_GetPageBoundingBox(page, out var b);
-            return new tpdfrectnet(b.left, b.bottom, b.right, b.top);
+            return p;
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace PDFLib
 {
     /// <summary>
-    /// A box in PDF user space (y up). A class with public lower-case fields, so it is saved as JSON
+    /// A box in page space (y up, see PDFPageNET). A class with public lower-case fields, so it is saved as JSON
     /// (PdfPage.BbxJson) and read back with Newtonsoft.
     /// </summary>
     public class tpdfrectnet
@@ -54,12 +54,6 @@ namespace PDFLib
         internal tpdfmatrixnet Times(tpdfmatrixnet m)
         {
             return new tpdfmatrixnet { a = a * m.a + b * m.c, b = a * m.b + b * m.d, c = c * m.a + d * m.c, d = c * m.b + d * m.d, e = e * m.a + f * m.c + m.e, f = e * m.b + f * m.d + m.f };
-        }
-
-        internal tpdfmatrixnet Inverse()
-        {
-            var det = a * d - b * c;
-            return new tpdfmatrixnet { a = d / det, b = -b / det, c = -c / det, d = a / det, e = (c * f - d * e) / det, f = (b * e - a * f) / det };
         }
 
         internal tpdfpointnet Apply(double x, double y, int type)

@@ -35,12 +35,12 @@ namespace Daldevik.Tests.Core
             File.Delete(_pdf);
         }
 
-        /// <summary>Two pages; page 0 holds three markups, and the catalog names the two review columns.</summary>
+        /// <summary>Two pages; page 0 holds three markups, page 1 one without /NM, and the catalog names the two review columns.</summary>
         private static string WritePdf()
         {
             var pdf = new Sharp.PdfDocument();
             var page = pdf.AddPage();
-            pdf.AddPage();
+            pdf.AddPage().Elements["/Annots"] = new Sharp.PdfArray(pdf, Annot(pdf, null, "/Contents", Str("No name")));
             pdf.Internals.Catalog.Elements["/BSIAnnotColumns"] = new Sharp.PdfArray(pdf, Dict(pdf, "/Name", Str("Family : Type")), Dict(pdf, "/Name", Str("Assignee")));
             var layer = Dict(pdf, "/Type", new Sharp.PdfName("/OCG"), "/Name", Str("Layer 1"));
             pdf.Internals.AddObject(layer);
@@ -67,6 +67,10 @@ namespace Daldevik.Tests.Core
         {
             var rect = new Sharp.PdfArray(pdf, new Sharp.PdfReal(100), new Sharp.PdfReal(100), new Sharp.PdfReal(200), new Sharp.PdfReal(150));
             var a = Dict(pdf, new object[] { "/Type", new Sharp.PdfName("/Annot"), "/Subtype", new Sharp.PdfName("/Square"), "/NM", Str(id), "/Rect", rect }.Concat(kv).ToArray());
+            if (id == null)
+            {
+                a.Elements.Remove("/NM");
+            }
             pdf.Internals.AddObject(a);
             return a.Reference;
         }
@@ -131,6 +135,16 @@ namespace Daldevik.Tests.Core
 
             Globals.PlatformType = Platform.ACAD;
             Assert.Equal(IssueTypeEnum.PdfAnnotation, a1.GetIssueType());
+        }
+
+        [Fact]
+        public void MarkupWithoutNmIsFoundAgainByItsAnnotID()
+        {
+            var page = new PdfPage { DocumentModel = _doc, Number = 1 };
+            var issue = _doc.CreateIssueModel(page, page.PdfNetPage.getAnnotation(0), false);
+
+            // As LoadIssues and Issue.PrepareForRender find it again.
+            Assert.Same(page.PdfNetPage.getAnnotation(0), page.GetAnnotation(issue.AnnotID));
         }
 
         [Fact]

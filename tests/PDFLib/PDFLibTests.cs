@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Daldevik.Core.Graphics;
 using Newtonsoft.Json;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -204,6 +205,41 @@ namespace PDFLib.Tests
                 Assert.False(Blank(area2, new Rectangle(85, 80, 30, 12)));
                 Assert.False(Blank(square, new Rectangle(45, 20, 10, 10)));
             }
+        }
+
+        [Fact]
+        public void RotatedPageRendersWholeWithItsMarkupInPlace()
+        {
+            // 1224 x 792 in user space, shown a quarter turn clockwise as 792 x 1224: user (x, y) is shown at (y, 1224 - x).
+            var pdf = new PdfDocument();
+            var sheet = pdf.AddPage();
+            sheet.Width = XUnit.FromPoint(1224);
+            sheet.Height = XUnit.FromPoint(792);
+            using (var g = XGraphics.FromPdfPage(sheet))
+            {
+                g.DrawRectangle(XBrushes.Gray, 1184, 752, 40, 40); // user (1184..1224, 0..40), shown at the bottom left
+            }
+            sheet.Elements["/Rotate"] = new PdfInteger(90);
+            sheet.Elements["/Annots"] = new PdfArray(pdf, Annot(pdf, "/Square", "S1", Nums(pdf, 100, 600, 200, 700), "/AP", Dict(pdf, false, "/N", Form(pdf, "0 0 0.9 rg 0 0 100 100 re f", 0, 0, 100, 100).Reference)).Reference);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            pdf.Save(path);
+            using (var doc = new PDFDocumentNET())
+            {
+                Assert.True(doc.loadDocument(path));
+                var page = doc.loadPage(0);
+                var markup = page.getAnnotation(0);
+                var box = markup.bBox();
+                var pts = markup.getEntity(0).geometry().path.SelectMany(p => p.pts).ToList();
+                Assert.Equal((600.0, 1024.0, 700.0, 1124.0), (box.left, box.bottom, box.right, box.top));
+                Assert.Equal((600.0, 1024.0, 700.0, 1124.0), (pts.Min(p => p.x), pts.Min(p => p.y), pts.Max(p => p.x), pts.Max(p => p.y)));
+                using (var image = page.Render(1, true))
+                {
+                    Assert.Equal(new Size(792, 1224), image.Size);
+                    Assert.False(Blank(image, new Rectangle(640, 140, 20, 20))); // the markup: pixels (600..700, 100..200)
+                    Assert.False(Blank(image, new Rectangle(10, 1194, 20, 20))); // the page content
+                }
+            }
+            File.Delete(path);
         }
 
         [Fact]

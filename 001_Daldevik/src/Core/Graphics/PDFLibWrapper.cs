@@ -605,6 +605,8 @@ namespace Daldevik.Core.Graphics
                                                         // annotations leave no gaps.
                                                         issue.IssueNumber = ++totalCount;
                                                         issue.AnnotDic = annotDic;
+                                                        // The key PDFAnnotationNET.id() gives a markup without /NM.
+                                                        issue.AnnotID = "#" + page.Number + "." + defaultCounter;
                                                         ParseAnnotationDic(issue);
                                                         pageIssues.Add(issue);
                                                     }
@@ -649,7 +651,8 @@ namespace Daldevik.Core.Graphics
         public static void ParseAnnotationDic(Issue issue)
         {
             var a = issue.AnnotDic;
-            issue.AnnotID = a.GetString(PdfNames.AnnotId);
+            // Without /NM the key set before parsing stays, the one PDFAnnotationNET.id() makes up.
+            issue.AnnotID = a.attrExists(PdfNames.AnnotId.GetDescription()) ? a.GetString(PdfNames.AnnotId) : issue.AnnotID;
             issue.SubType = a.GetString(PdfNames.Subtype).ToEnum(PDFSubType.Text);
             issue.Assignee = string.Empty;
             issue.Contents = a.GetString(PdfNames.Contents);
