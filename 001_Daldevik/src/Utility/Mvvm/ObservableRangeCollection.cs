@@ -49,11 +49,7 @@ namespace Daldevik.Utility.Mvvm
         /// </summary>
         public void ClearAllItems()
         {
-            var dispatcher = Dispatcher;
-            if (dispatcher.CheckAccess())
-                Clear();
-            else
-                dispatcher.Invoke(DispatcherPriority.Normal, new Action(Clear));
+            OnDispatcherThread(Clear);
         }
 
         protected override void InsertItem(int index, T item) => OnDispatcherThread(() => base.InsertItem(index, item));
