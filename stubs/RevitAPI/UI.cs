@@ -63,8 +63,6 @@ namespace Autodesk.Revit.UI
 
         ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
 
-        public bool IsPending { get { lock (s_raised) return s_raised.Contains(this); } }
-
         public static ExternalEvent Create(IExternalEventHandler handler) =>
             new ExternalEvent(handler ?? throw new ArgumentNullException(nameof(handler)));
 
