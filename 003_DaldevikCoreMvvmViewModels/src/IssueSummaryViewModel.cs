@@ -69,12 +69,19 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
         /// <summary>
         /// async void, because it is bound to a command. Exceptions not caught inside
-        /// Platform_PastPipes have nowhere to surface.
+        /// Platform_PastPipes, such as markup contents that are not a point array, are logged here.
         /// </summary>
         public async void CreateSystemFamilies()
         {
-            MarkupModel markup = GetIssueFromBlueBeam();
-            await Platform_PastPipes(markup);
+            try
+            {
+                MarkupModel markup = GetIssueFromBlueBeam();
+                await Platform_PastPipes(markup);
+            }
+            catch (Exception ex)
+            {
+                Log.LogException(ex, Severity.Critical, "Error CreateSystemFamilies", DebugLog.Release);
+            }
         }
 
         /// <summary>
@@ -231,12 +238,11 @@ namespace Daldevik.Core.Mvvm.ViewModels
                         var modelUnit = 1d;
                         var error = "";
 
-                        // TryParse leaves error empty on success. Only the last error set is
-                        // tested below, so a failed paper part can be hidden when a model part
-                        // follows it.
+                        // TryParse leaves error empty on success. The model part is parsed only
+                        // when the paper part parsed, so a paper error is not overwritten.
                         UnitFormatUtils.TryParse(unit, SpecTypeId.Length, modelScale[0], out paperUnit, out error);
 
-                        if (modelScale.Length == 2)
+                        if (modelScale.Length == 2 && string.IsNullOrEmpty(error))
                             UnitFormatUtils.TryParse(unit, SpecTypeId.Length, modelScale[1], out modelUnit, out error);
 
                         if (!string.IsNullOrEmpty(error))

@@ -385,7 +385,11 @@ public class MainPageViewModel : ViewModel
 
         if (openDia.ShowDialog() == System.Windows.Forms.DialogResult.OK)
         {
-            if (!await ClearCurrentView()) return;
+            if (!await ClearCurrentView())
+            {
+                openDia.Dispose();
+                return;
+            }
             var path = openDia.FileName;
             OpenFile(path);
         }

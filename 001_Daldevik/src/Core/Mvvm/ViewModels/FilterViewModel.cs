@@ -465,6 +465,8 @@ namespace Daldevik.Core.Mvvm.ViewModels
         /// </summary>
         public void UpdateFilterConditions()
         {
+            // With nothing stored, Load gave no settings, so they are built here from the UI.
+            SettingModel ??= new FilterSettings();
             SettingModel.StatusModels.Clear();
             SettingModel.IssueTypes.Clear();
 

@@ -256,8 +256,10 @@ namespace Daldevik.Core.Mvvm.ViewModels
                     UpdateSelection(selectedModel);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (GetParentViewModel<IssueSummaryViewModel>() is IssueSummaryViewModel issm) issm.LoadingPDF = false;
+                ex.LogException(Severity.Critical, "Error {UpdateSelection}");
             }
             finally
             {

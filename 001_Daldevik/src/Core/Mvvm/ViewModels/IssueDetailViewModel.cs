@@ -88,9 +88,6 @@ public class IssueDetailViewModel : ViewModel, IStatutable
         {
             SelectedModel = selectedModel;
             if (SelectedModel == null) return;
-            // Picks the last snapshot before LoadSnapShots clears the list, so this value comes
-            // from the previously shown issue.
-            SelectedSnapShot = SnapItems.LastOrDefault() as SnapShotItemModelView;
             SelectedModel.UpdateIssueType();
             LoadSnapShots(SelectedModel);
 
@@ -184,6 +181,8 @@ public class IssueDetailViewModel : ViewModel, IStatutable
         {
             await SnapItems.AddItemAsync( ss.ToViewModel( this)); 
         }
+        // The last snapshot of the loaded issue is selected, once its snapshots are in the list.
+        SelectedSnapShot = SnapItems.LastOrDefault() as SnapShotItemModelView;
         // The snapshot list is expanded only when there is at least one snapshot.
         SnapListIsExpanded = SnapItems.Any();
     }
@@ -221,11 +220,10 @@ public class IssueDetailViewModel : ViewModel, IStatutable
     }
     public void PrepareNextModel(int v)
     {
-        // Guards the index against the filtered view's count, but the item is read from Children.
-        // The two only agree while Children holds the same items in the same order as ColView.
+        // The index is into the filtered view, so the item is read from the same view.
         if (v >= 0 && ColView.Cast<ModelView>().Count() > v)
         {
-            var issueModel = Children[v] as IssueModelView;
+            var issueModel = ColView.Cast<ModelView>().ElementAt(v) as IssueModelView;
             if (!issueModel.IssueData.IsParsed) issueModel.UpdatePhotoCount();
         }
     }
@@ -437,12 +435,15 @@ public class IssueDetailViewModel : ViewModel, IStatutable
                 pdfView.IssueController = this.issueCtrlModel;
                 pdfView.ImgSource = PdfViewControl.ImgSource;
 
-                // Waits for the new viewer to render before zooming, since the zoom needs the
-                // rendered image.
-                await Task.Delay(200); //we need to wait for pdf viewer to finish rendering  
-                SelectedModel.ZoomToIssue(pdfView.ImgZoomer); 
-
                 win.Content = pdfView;
+
+                // Zooms once the window has shown the new viewer, since the zoom needs the
+                // rendered image.
+                win.ContentRendered += async (s, e) =>
+                {
+                    await Task.Delay(200); //we need to wait for pdf viewer to finish rendering  
+                    SelectedModel.ZoomToIssue(pdfView.ImgZoomer);
+                };
 
                 //this allows escape to close the window
                 WeakEventManager<Window, KeyEventArgs>.AddHandler(win, "KeyDown", Win_KeyDown);

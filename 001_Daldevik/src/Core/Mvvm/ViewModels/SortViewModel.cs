@@ -42,8 +42,10 @@ namespace Daldevik.Core.Mvvm.ViewModels
             {
                 SortFilterParameters.First(o => o.Message == nameof(IssueModelView.IssueNumber)).Selected = true;
                 SortOrderItems.First(o => o.Message == nameof(SortOrder.Ascending)).Selected = true;
+                StoredSortSettings.ByName = nameof(IssueModelView.IssueNumber);
+                StoredSortSettings.Direction = SortOrder.Ascending;
                 // StoredSortSettings is null when Load failed or Init has not run. In that case
-                // this call throws and the exception is logged.
+                // the lines above throw and the exception is logged.
                 StoredSortSettings.Save();
 
             }

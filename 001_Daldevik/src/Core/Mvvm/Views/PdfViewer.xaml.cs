@@ -64,11 +64,12 @@ namespace Daldevik.Core.Mvvm.Views
         protected override async void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            // Matches any dependency property of type ImageSource, not only ImgSource.
-            if (e.Property.PropertyType.Name == "ImageSource")
+            // Matches any dependency property of type ImageSource, not only ImgSource. Clearing it
+            // (Clean, Dispose) gives the image no source, so there is nothing to wait for.
+            if (e.Property.PropertyType.Name == "ImageSource" && e.NewValue != null)
             {
                 // Polls every 20 ms until the zoomer's image has a source, since max zoom depends
-                // on the image size; if it never gets one the loop never ends.
+                // on the image size.
                 while (ImgZoomer.Child.As<Image>().Source == null)
                     await Task.Delay(20);
 

@@ -469,14 +469,15 @@ namespace Daldevik.Utility.Mvvm.ViewModels
         /// </summary>
         public ViewButtons RequestInput(string title, string message, ref string defaultTextInput)
         {
-            var ted = new System.Windows.Controls.TextBox()
+            // The box is made, filled and read on the dispatcher thread that hosts the dialog.
+            var text = defaultTextInput;
+            var tb = MainDispatcher.Invoke(() => new System.Windows.Controls.TextBox()
             {
-                TextWrapping = TextWrapping.Wrap
-            };
-            var tb = MainDispatcher.Invoke(() => ted);
-            tb.Text = defaultTextInput;
+                TextWrapping = TextWrapping.Wrap,
+                Text = text
+            });
             var buttonRes = AskUser(title, message, ViewButtons.OK | ViewButtons.Cancel, MessageIcon.Question, tb);
-            defaultTextInput = tb.Text;
+            defaultTextInput = MainDispatcher.Invoke(() => tb.Text);
             return buttonRes;
         }
 

@@ -43,9 +43,8 @@ namespace Daldevik.Core.Mvvm.Views.Behaviors
       // this throws.
       SelectedModel.PropertyChanged += SelectedModel_PropertyChanged;
       SelectedModel.ParentViewModel.PropertyChanged += Vmodel_PropertyChanged;
-      // The argument here is CustomStatus, and Validate only acts on Status, so nothing changes
-      // when the behaviour first attaches.
-      Validate("CustomStatus");
+      // Sets the visibility for the status the model already has when the behaviour attaches.
+      Validate("Status");
     }
 
     private void Vmodel_PropertyChanged(object sender, PropertyChangedEventArgs e)

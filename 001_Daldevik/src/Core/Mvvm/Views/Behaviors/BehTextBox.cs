@@ -35,9 +35,8 @@ namespace Daldevik.Core.Mvvm.Views.Behaviors
     {
       try
       {
-        // Keeps the first view model it found; a later DataContext is used only if none was found
-        // before.
-        vm = vm ?? AssociatedObject.DataContext as FilterItemModelView;
+        // Follows the new DataContext, so the colour reflects the filter now shown.
+        vm = AssociatedObject.DataContext as FilterItemModelView;
 
         ValidateText();
       }

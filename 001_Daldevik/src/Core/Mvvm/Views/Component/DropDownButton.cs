@@ -25,9 +25,8 @@ namespace Daldevik.Core.Mvvm.Views.Component
     public static readonly DependencyProperty PopControlprop = DependencyProperty.Register("PopControl", typeof(Popup), typeof(DropDownButton));
     public static readonly DependencyProperty ItemTemplateprop = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(DropDownButton));
     /// <summary>
-    /// Registered with ObservableRangeCollection&lt;ViewModel&gt; as its type while the Items
-    /// wrapper reads and writes it as ViewModel, so a value must satisfy the registered type for
-    /// SetValue to accept it.
+    /// Registered with ObservableRangeCollection&lt;ViewModel&gt; as its type, the type the Items
+    /// wrapper reads and writes.
     /// </summary>
     public static readonly DependencyProperty Itemsprop = DependencyProperty.Register("Items", typeof(ObservableRangeCollection<ViewModel>), typeof(DropDownButton));
 
@@ -224,9 +223,9 @@ namespace Daldevik.Core.Mvvm.Views.Component
       set { SetValue(ItemTemplateprop, value); }
     }
 
-    public ViewModel Items
+    public ObservableRangeCollection<ViewModel> Items
     {
-      get { return (ViewModel)GetValue(Itemsprop); }
+      get { return (ObservableRangeCollection<ViewModel>)GetValue(Itemsprop); }
       set { SetValue(Itemsprop, value); }
     }
 

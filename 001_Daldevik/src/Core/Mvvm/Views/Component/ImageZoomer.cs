@@ -71,8 +71,7 @@ namespace Daldevik.Core.Mvvm.Views.Component
 		{
 			set
 			{
-				// Transforms and handlers are set up only when a new non-null child is assigned,
-				// so handlers are not added twice for the same child.
+				// Transforms and handlers are set up only when a new non-null child is assigned.
 				if (value != null && value != Child)
 					this.Initialize(value);
 				base.Child = value;
@@ -127,6 +126,13 @@ namespace Daldevik.Core.Mvvm.Views.Component
 				child.RenderTransform = group;
 				// The top-left origin is what the zoom and pan formulas below assume.
 				child.RenderTransformOrigin = new Point(0.0, 0.0);
+				// The handlers are on this control, so an earlier child's subscriptions are removed
+				// first.
+				this.MouseWheel -= Child_MouseWheel;
+				this.MouseLeftButtonDown -= child_MouseLeftButtonDown;
+				this.MouseLeftButtonUp -= child_MouseLeftButtonUp;
+				this.MouseMove -= child_MouseMove;
+				this.PreviewMouseDown -= child_PreviewMouseButtonDown;
 				this.MouseWheel += Child_MouseWheel;
 				this.MouseLeftButtonDown += child_MouseLeftButtonDown;
 				this.MouseLeftButtonUp += child_MouseLeftButtonUp;

@@ -14,9 +14,9 @@ namespace Daldevik.Core.Mvvm.Views.Converters
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// Null or non-int input returns false, not a Visibility value.
-			if (value == null) return false;
-			if (!(value is int)) return false;
+			// Null or non-int input collapses the button.
+			if (value == null) return Visibility.Collapsed;
+			if (!(value is int)) return Visibility.Collapsed;
 			return (int)value > 0 ? Visibility.Visible : Visibility.Collapsed;
 		}
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
