@@ -29,7 +29,7 @@ namespace Daldevik.Acad
         {
             try
             {
-                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nShowing panel...");
+                Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("\nShowing panel...");
 
                 // First time?
                 if (_ps == null)
@@ -138,7 +138,7 @@ namespace Daldevik.Acad
                 Globals.MainWindowHandle = Application.MainWindow.Handle;
 
                 Utility.WpfUtil.DefaultResourcePath = @"Mvvm/theme/Generic.xaml";
-                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nMelbeNix loaded...");
+                Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("\nMelbeNix loaded...");
                 // Sets the working directory to the add-in folder so relative paths, such as the
                 // theme resource, resolve there.
                 Directory.SetCurrentDirectory(Utility.FileUtility.GetAssemblyDirectoryPath());

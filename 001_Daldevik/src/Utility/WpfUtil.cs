@@ -34,8 +34,7 @@ namespace Daldevik.Utility
                                               FileUtility.GetAssemblyVersion(),
                                               DefaultResourcePath.ToLower());
 
-                    generic = new ResourceDictionary();
-                    generic.Source = new Uri(isoFilePath, UriKind.RelativeOrAbsolute);
+                    generic = new ResourceDictionary() { Source = new Uri(isoFilePath, UriKind.RelativeOrAbsolute) };
                 }
 
                 // Load failures are logged and leave the element without the shared styles.
@@ -303,8 +302,8 @@ namespace Daldevik.Utility
         }
 
         /// <summary>
-        /// AssemblyResolve handler: searches each folder, with subfolders, for "Name.dll", then the
-        /// temp folder.
+        /// AssemblyResolve handler: searches each folder, with subfolders, for "Name.dll"; the first
+        /// folder holding it wins.
         /// </summary>
         public static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
         {
@@ -338,10 +337,8 @@ namespace Daldevik.Utility
                 List<string> resultPath = new List<string>();
                 // get all dll files in the execution folders.
                 var sources = System.IO.Directory.GetFiles(path, "*.dll", System.IO.SearchOption.AllDirectories)
-                      .Where(o => o.EndsWith(assemblyFileName));
+                      .Where(o => Path.GetFileName(o) == assemblyFileName);
                 resultPath.AddRange(sources);
-                // The temp folder is tried last for each search folder.
-                resultPath.Add(Path.Combine(Path.GetTempPath(), assemblyFileName));
 
                 foreach (var filePath in resultPath)
                 {
@@ -352,7 +349,7 @@ namespace Daldevik.Utility
                             // The first existing file found is loaded; a load failure is logged
                             // and ends the search in that folder.
                             assembly = Assembly.LoadFile(filePath);
-                            break;
+                            return assembly;
                         }
                         catch (Exception er)
                         {

@@ -381,11 +381,17 @@ namespace Daldevik.Acad.Core.ACAD
                 // otherwise the file is opened.
                 Document doc = Application.DocumentManager.Cast<Document>().FirstOrDefault(o => o.Name.EQ(pageModel.FilePath));
                 IsLocked = true;
-                if (doc == null)
-                    doc = Application.DocumentManager.Open(pageModel.FilePath, false);
-                Application.DocumentManager.MdiActiveDocument = doc;
-                LayoutManager.Current.LayoutSwitched += Current_LayoutSwitched;
-                IsLocked = false;
+                try
+                {
+                    if (doc == null)
+                        doc = Application.DocumentManager.Open(pageModel.FilePath, false);
+                    Application.DocumentManager.MdiActiveDocument = doc;
+                }
+                finally
+                {
+                    LayoutManager.Current.LayoutSwitched += Current_LayoutSwitched;
+                    IsLocked = false;
+                }
             }
         }
 
@@ -454,8 +460,9 @@ namespace Daldevik.Acad.Core.ACAD
                 }
                 Utils.FlushGraphics();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.LogException(ex);
             }
         }
 

@@ -58,12 +58,14 @@ namespace Daldevik.Acad.Core.API
                                                             RenderedAnnotation), ObjectId.Null));
 
             // Only on success is the entry tagged with the current layout id and IsDrawn set. A
-            // failed entry keeps ObjectId.Null, so Erase and Zoom skip it.
+            // failed entry is dropped, so it cannot keep the markup counted as drawn.
             if (TransientManager.CurrentTransientManager.AddTransient(_transientEntities[_transientEntities.Count - 1].Item1, TransientDrawingMode.Highlight, 0, new IntegerCollection()))
             {
                 _transientEntities[_transientEntities.Count - 1] = new Tuple<Drawable, ObjectId>(_transientEntities[_transientEntities.Count - 1].Item1, (ObjectId)Parent.Parent.Platform.CurrentLayoutId);
                 IsDrawn = true;
             }
+            else
+                _transientEntities.RemoveAt(_transientEntities.Count - 1);
             return IsDrawn;
         }
 
