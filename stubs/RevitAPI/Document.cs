@@ -1,6 +1,6 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB documents): the in-memory element store, family editing,
 // transactions with failure processing and rollback, element collectors and filters (OfClass refusing the classes
-// Revit's filter refuses), ray casting, units.
+// Revit's filter refuses, a null view id refused), ray casting, units.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -518,17 +518,16 @@ namespace Autodesk.Revit.DB
         readonly Document _document;
         readonly List<Func<Element, bool>> _tests = new List<Func<Element, bool>>();
 
-        public FilteredElementCollector(Document document) : this(document, (ElementId)null) { }
+        public FilteredElementCollector(Document document) { _document = document ?? throw new ArgumentNullException(nameof(document)); }
 
         /// <summary>
         /// With a view: the elements it owns and, unless it is a sheet, the model elements that have geometry.
-        /// A null view id searches the whole document.
+        /// As in Revit, a null view id is refused (the whole document takes the constructor without one).
         /// </summary>
-        public FilteredElementCollector(Document document, ElementId viewId)
+        public FilteredElementCollector(Document document, ElementId viewId) : this(document)
         {
-            _document = document ?? throw new ArgumentNullException(nameof(document));
             if (viewId == null)
-                return;
+                throw new ArgumentNullException(nameof(viewId));
             var view = document.GetElement(viewId) as View ?? throw new ArgumentException("viewId is not a view.");
             _tests.Add(e => e.OwnerViewId == viewId || (!(view is ViewSheet) && !e.ViewSpecific && !(e is ElementType) && !(e is View)
                 && e.get_BoundingBox(null) != null));

@@ -468,6 +468,17 @@ namespace Autodesk.Revit.DB
             return new NurbSpline(p, knots, controlPoints, weights);
         }
 
+        /// <summary>A spline from its own data, checked as Revit checks it (clamped, non-decreasing knots).</summary>
+        public static Curve CreateCurve(int degree, IList<double> knots, IList<XYZ> controlPoints, IList<double> weights)
+        {
+            int n = controlPoints.Count;
+            if (degree < 1 || n <= degree || knots.Count != n + degree + 1 || weights.Count != n
+                    || knots.Zip(knots.Skip(1), (a, b) => b < a).Any(o => o)
+                    || knots[degree] != knots[0] || knots[n] != knots[n + degree])
+                throw new ArgumentException("The degree, knots, control points and weights do not make a NURBS curve.");
+            return new NurbSpline(degree, knots, controlPoints, weights);
+        }
+
         /// <summary>The same curve as cubic Bezier pieces, one per Hermite segment.</summary>
         public static NurbSpline Create(HermiteSpline hermiteSpline)
         {

@@ -22,8 +22,8 @@ namespace RvtApiEx.Extension
 
 			LogicalOrFilter fltWall = new LogicalOrFilter(filterDuctNPipe);
 
-			// A null view id means the whole document is searched.
-			var collector = new FilteredElementCollector(doc, v?.Id);
+			// A null view means the whole document is searched.
+			var collector = v == null ? new FilteredElementCollector(doc) : new FilteredElementCollector(doc, v.Id);
 			collector
 				.WherePasses(fltWall)
 				.WhereElementIsNotElementType();

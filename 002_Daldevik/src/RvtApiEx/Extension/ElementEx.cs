@@ -104,7 +104,7 @@ namespace RvtApiEx.Extension
                 if (e1.IsLinked() && !string.IsNullOrWhiteSpace(e1.Document.PathName) && File.Exists(e1.Document.PathName))
                     trans = DocumentEx.GetTransformFromLink(RvtApi.Doc, e1.Document.PathName).Inverse;
                 for (int i = 0; i < solids.Count; i++)
-                    SolidUtils.CreateTransformed(solids[i], trans);
+                    solids[i] = SolidUtils.CreateTransformed(solids[i], trans);
             }
 
             return solids;

@@ -40,11 +40,11 @@ namespace RvtApiEx.Extension
 
             ReferenceIntersector refIntersector = null;
 
-            // The element filter takes precedence over the target id list; the list is never null
-            // by default, so the last branch is reached only if a caller sets it to null.
+            // The element filter takes precedence over the target id list; with neither (the
+            // default empty list) every element is a target.
             if (tracop.elfilt != null)
                 refIntersector = new ReferenceIntersector(tracop.elfilt, tracop.reftarget, v);
-            else if (tracop.Targetelements != null)
+            else if (tracop.Targetelements != null && tracop.Targetelements.Count != 0)
                 refIntersector = new ReferenceIntersector(tracop.Targetelements, tracop.reftarget, v);
             else refIntersector = new ReferenceIntersector(v);
             // Links are searched only when requested; LinkedCatFilter is not read here.

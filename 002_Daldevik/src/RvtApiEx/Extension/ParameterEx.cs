@@ -60,8 +60,8 @@ namespace RvtApiEx.Extension
                             if (name is Phase) text = (name as Phase).Name;
 
                             if (text == null) text = name.Name;
+                            return text;
                         }
-                        return text;
                     }
                     // Ids that do not resolve, such as InvalidElementId, are written out as their
                     // integer text.

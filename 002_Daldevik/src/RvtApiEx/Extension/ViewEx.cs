@@ -44,7 +44,7 @@ namespace RvtApiEx.Extension
         public static void Zoom(this View view, XYZ min, XYZ max, double offset)
         {
             var uiview = view.GetUiView();
-            uiview.Zoom(min, max, offset);
+            uiview?.Zoom(min, max, offset);
         }
         /// <summary>
         /// Pads the rectangle by offset on every axis before zooming. For example, min (0,0,0), max

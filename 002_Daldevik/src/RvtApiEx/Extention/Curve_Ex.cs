@@ -92,10 +92,11 @@ namespace RvtApiEx.Extention
             else if (curve is NurbSpline)
             {
                 NurbSpline crv = curve as NurbSpline;
-                crvs.Add(NurbSpline.Create(
-                    HermiteSpline.Create(
+                crvs.Add(NurbSpline.CreateCurve(
+                    crv.Degree,
+                    crv.Knots.Cast<double>().ToList(),
                     crv.CtrlPoints.Select(o => o.Flaten()).ToList(),
-                    crv.IsCyclic)
+                    crv.Weights.Cast<double>().ToList()
                     ));
             }
             return crvs.FirstOrDefault();
