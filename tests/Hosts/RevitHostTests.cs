@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
@@ -116,8 +117,8 @@ namespace Daldevik.Tests.Hosts
             Assert.Equal("Draw || No active document.", noDoc.Result.ErrorMessage);
         }
 
-        [Fact]
-        public void TitleBlock_SkippingTheOuterBorder_MeasuresTheInnerFrame()
+        /// <summary>A title block on a new sheet; its family draws the given rectangles on its own sheet.</summary>
+        FamilyInstance TitleBlock(params (double x0, double y0, double x1, double y1)[] frames)
         {
             var family = _doc.Add(new Family { Name = "A1 Title", FamilyCategory = Category.GetCategory(_doc, BuiltInCategory.OST_TitleBlocks) });
             var symbol = _doc.Add(new FamilySymbol(family) { Name = "A1" });
@@ -126,22 +127,82 @@ namespace Daldevik.Tests.Hosts
             {
                 t.Start();
                 var famSheet = ViewSheet.Create(famDoc, ElementId.InvalidElementId);
-                foreach (var (x0, y0, x1, y1) in new[] { (0, 0, 10, 5), (1, 1, 9, 4) })
+                foreach (var (x0, y0, x1, y1) in frames)
                     foreach (var line in new[] { L(x0, y0, x1, y0), L(x1, y0, x1, y1), L(x1, y1, x0, y1), L(x0, y1, x0, y0) })
                         famDoc.Create.NewDetailCurve(famSheet, line);
                 t.Commit();
             }
+            famDoc.Close(false);
             using (var t = new Transaction(_doc, "Sheet"))
             {
                 t.Start();
                 ViewSheet.Create(_doc, symbol.Id);
                 t.Commit();
             }
-            var titleBlock = new FilteredElementCollector(_doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single();
+            return new FilteredElementCollector(_doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Single();
+        }
+
+        [Fact]
+        public void TitleBlock_SkippingTheOuterBorder_MeasuresTheInnerFrame()
+        {
+            var titleBlock = TitleBlock((0, 0, 10, 5), (1, 1, 9, 4));
             Daldevik.Core.Mvvm.Models.Settings.Instance = new Daldevik.Core.Mvvm.Models.Settings { SkipOuterBorder = true };
 
             var block = new Daldevik.Core.Graphics.Models.SheetBlock(titleBlock);
             Assert.True(new XYZ(1, 1, 0).IsAlmostEqualTo(block.Bbx.Min) && new XYZ(9, 4, 0).IsAlmostEqualTo(block.Bbx.Max));
+        }
+
+        [Fact]
+        public void TitleBlock_Measuring_ClosesTheFamilyDocument()
+        {
+            var titleBlock = TitleBlock((0, 0, 10, 5));
+            Daldevik.Core.Mvvm.Models.Settings.Instance = new Daldevik.Core.Mvvm.Models.Settings();
+
+            new Daldevik.Core.Graphics.Models.SheetBlock(titleBlock);
+            Assert.DoesNotContain(_doc.Application.Documents, d => d.IsFamilyDocument);
+        }
+
+        [Fact]
+        public void TitleBlock_SheetLinePastTheLeftSide_WidensOnlyThatSide()
+        {
+            var titleBlock = TitleBlock((0, 0, 10, 5));
+            using (var t = new Transaction(_doc, "Line"))
+            {
+                t.Start();
+                _doc.Create.NewDetailCurve((ViewSheet)_doc.GetElement(titleBlock.OwnerViewId), L(-2, 1, 5, 1));
+                t.Commit();
+            }
+            Daldevik.Core.Mvvm.Models.Settings.Instance = new Daldevik.Core.Mvvm.Models.Settings();
+
+            var block = new Daldevik.Core.Graphics.Models.SheetBlock(titleBlock);
+            Assert.True(new XYZ(-2, 0, 0).IsAlmostEqualTo(block.Bbx.Min) && new XYZ(10, 5, 0).IsAlmostEqualTo(block.Bbx.Max));
+        }
+
+        [Fact]
+        public void Render_AfterAPageThatFailedToRender_RendersTheNextPage()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            var pdf = new PdfSharp.Pdf.PdfDocument();
+            pdf.AddPage();
+            pdf.Save(path);
+            var document = new PdfDocument();
+            try
+            {
+                document.SetPdfDocument(path);
+                Daldevik.Core.Mvvm.Models.Settings.Instance = new Daldevik.Core.Mvvm.Models.Settings();
+                // A page of a document whose PDF is not loaded cannot be parsed.
+                Assert.ThrowsAny<Exception>(() => new PdfPage { DocumentModel = new PdfDocument() }.Render(true));
+
+                var page = new PdfPage { DocumentModel = document };
+                page.Render(true);
+                Assert.True(File.Exists(page.ImgPath));
+                File.Delete(page.ImgPath);
+            }
+            finally
+            {
+                document.Dispose();
+                File.Delete(path);
+            }
         }
 
         ViewSheet Sheet(string number, string name)

@@ -204,7 +204,7 @@ namespace Daldevik.RevitEntryPoint
                     }
                 }
 
-                docSet.SaveSettings();
+                docSet?.SaveSettings();
             }
             catch (Exception ex)
             {
@@ -312,9 +312,15 @@ namespace Daldevik.RevitEntryPoint
         {
             // The resolver is attached only while the page is constructed and refreshed.
             AppDomain.CurrentDomain.AssemblyResolve += WpfUtil.ResolveAssembly;
-            _ = new DockablePage();
-            DockablePage.RefreshView();
-            AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
+            try
+            {
+                _ = new DockablePage();
+                DockablePage.RefreshView();
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
+            }
             RvtApiEx.RvtApi.RvtSys.Setup_ExternalEventHandler();
             AppDomain.CurrentDomain.AssemblyResolve -= WpfUtil.ResolveAssembly;
         }

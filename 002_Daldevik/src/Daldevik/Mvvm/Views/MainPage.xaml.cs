@@ -73,7 +73,7 @@ namespace Daldevik.Mvvm.Views
         {
             // The selection is dropped on any document close; saving the current view is only
             // requested once no document remains open.
-            IssueControlViewModel issueControl = ViewModel.IssueSummaryContext?.IssueControlContext;
+            IssueControlViewModel issueControl = ViewModel?.IssueSummaryContext?.IssueControlContext;
             if (issueControl != null)
             {
                 if (RvtApi.UiApp.Application.Documents.IsEmpty)
@@ -86,7 +86,7 @@ namespace Daldevik.Mvvm.Views
 
         private bool Platform_PreLoadDefaultProject_Revit()
         {
-            if (RvtApi.Doc == null)
+            if (RvtApi.Doc == null || ViewModel == null)
             {
                 return false;
             }
@@ -155,7 +155,7 @@ namespace Daldevik.Mvvm.Views
                 return;
             }
             
-            IssueControlViewModel issueControl = ViewModel.IssueSummaryContext?.IssueControlContext;
+            IssueControlViewModel issueControl = ViewModel?.IssueSummaryContext?.IssueControlContext;
 
             if (issueControl != null)
             {

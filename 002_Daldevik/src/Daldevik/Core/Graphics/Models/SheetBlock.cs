@@ -96,14 +96,20 @@ namespace Daldevik.Core.Graphics.Models
         {     
             ViewSheet viewSheet = TitleBlock.Document.GetElement(TitleBlock.OwnerViewId) as ViewSheet;
             var famDoc = RvtApi.Doc.EditFamily(TitleBlock.Symbol.Family);
-     
-            // Outer border ids are gathered before GetBoxes runs, so the list is filled by the
-            // time boxes are measured.
-            if (Settings.Instance.SkipOuterBorder)
-                GetOuterBorderIds(famDoc, _borderIds);
+            try
+            {
+                // Outer border ids are gathered before GetBoxes runs, so the list is filled by the
+                // time boxes are measured.
+                if (Settings.Instance.SkipOuterBorder)
+                    GetOuterBorderIds(famDoc, _borderIds);
 
-            var boxes = GetBoxes(famDoc);
-            Bbx = boxes.Merge();
+                var boxes = GetBoxes(famDoc);
+                Bbx = boxes.Merge();
+            }
+            finally
+            {
+                famDoc.Close(false);
+            }
 
             try
             {
@@ -129,16 +135,16 @@ namespace Daldevik.Core.Graphics.Models
                     var minOff = XYZ.Zero;
                     var maxOff = XYZ.Zero;
 
-                    // The offset is taken only when some curve lies outside the block on that
-                    // side; otherwise it stays zero and the box keeps its size.
+                    // The offset is taken only along an axis where some curve lies outside the
+                    // block; otherwise it stays zero and that side keeps its place.
                     if (curvesBBox.Min.X < newBbx.Min.X || curvesBBox.Min.Y < newBbx.Min.Y)
                     {
-                        minOff = curvesBBox.Min - newBbx.Min;
+                        minOff = new XYZ(System.Math.Min(curvesBBox.Min.X - newBbx.Min.X, 0), System.Math.Min(curvesBBox.Min.Y - newBbx.Min.Y, 0), 0);
                     }
 
                     if (curvesBBox.Max.X > newBbx.Max.X || curvesBBox.Max.Y > newBbx.Max.Y)
                     {
-                        maxOff = curvesBBox.Max - newBbx.Max;
+                        maxOff = new XYZ(System.Math.Max(curvesBBox.Max.X - newBbx.Max.X, 0), System.Math.Max(curvesBBox.Max.Y - newBbx.Max.Y, 0), 0);
                     }
 
                     Bbx.Min += minOff;
@@ -197,6 +203,7 @@ namespace Daldevik.Core.Graphics.Models
                         using (var nestedFamDoc = famDoc.EditFamily(nested.Symbol.Family))
                         {
                             var nestedBoxes = GetBoxes(nestedFamDoc);
+                            nestedFamDoc.Close(false);
                             
                             if( nestedBoxes.Any() )
                             {                                

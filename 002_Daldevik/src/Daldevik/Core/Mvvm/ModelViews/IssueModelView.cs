@@ -151,10 +151,9 @@ namespace Daldevik.Core.Mvvm.ModelViews
                     if (string.IsNullOrEmpty(report.ErrorMessage) == false)
                     {
                         // The error message is expected in the form "title||text". A message with
-                        // no "||" leaves only one item, so item[1] throws and the exception goes
-                        // to the catch below.
+                        // no "||" leaves only one item, which is shown as the text under "Error".
                         var item = report.ErrorMessage.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
-                        ParentViewModel.AlertUser(item[0].Trim(), item[1].Trim());
+                        ParentViewModel.AlertUser(item.Length > 1 ? item[0].Trim() : "Error", item[item.Length - 1].Trim());
                     }
                 }
                 else

@@ -44,12 +44,14 @@ namespace Daldevik.Core.Mvvm.Models
         #endregion
 
         /// <summary>
-        /// GetRevitSheetBlock returns null for read-only or family documents, and sb is used below
-        /// without a check.
+        /// GetRevitSheetBlock returns null for read-only or family documents and for a sheet
+        /// without a title block; the markup is then left unprepared.
         /// </summary>
         public async Task PrepareForReview(IssueModelView issueModel)
         {
             var sb = await GetRevitSheetBlock();
+            if (sb == null)
+                return;
 
             if (issueModel.MarkupCenterPoint == null)//could be previously parsed if multiple markers to show for the same pdfissue
             {
@@ -435,28 +437,32 @@ namespace Daldevik.Core.Mvvm.Models
                 return;
             }
             busy = true;
-
-            Parse();
-
-            // Removes a cached image whose file has been deleted, so it is rendered again below.
-            if (!string.IsNullOrEmpty(ImgPath) && !File.Exists(ImgPath))
+            try
             {
-                DocumentModel.Images.Remove(Number);
-            }
+                Parse();
 
-            if (PageScale == -1)
-            {
-                // The page is scaled to the working width of the widest screen, multiplied by the
-                // zoom setting.
-                var screen = Screen.AllScreens.Where(o => o.Bounds.Width == Screen.AllScreens.Max(b => b.Bounds.Width)).First();
-                PageScale = screen.WorkingArea.Width / Width * Settings.Instance.ZoomScale;
-            }
-            if (string.IsNullOrEmpty(ImgPath))
-            {
-                Render(withAnnotations, PageScale);
-            }
+                // Removes a cached image whose file has been deleted, so it is rendered again below.
+                if (!string.IsNullOrEmpty(ImgPath) && !File.Exists(ImgPath))
+                {
+                    DocumentModel.Images.Remove(Number);
+                }
 
-            busy = false;
+                if (PageScale == -1)
+                {
+                    // The page is scaled to the working width of the widest screen, multiplied by
+                    // the zoom setting.
+                    var screen = Screen.AllScreens.Where(o => o.Bounds.Width == Screen.AllScreens.Max(b => b.Bounds.Width)).First();
+                    PageScale = screen.WorkingArea.Width / Width * Settings.Instance.ZoomScale;
+                }
+                if (string.IsNullOrEmpty(ImgPath))
+                {
+                    Render(withAnnotations, PageScale);
+                }
+            }
+            finally
+            {
+                busy = false;
+            }
         }
 
         public void Render(bool withAnnotations, double scale)

@@ -33,12 +33,12 @@ namespace Daldevik.Mvvm.theme.Behaviors
             // Marking the event handled stops the checkbox's own three-state cycle. Clicks then
             // flip only between checked and unchecked, with null going to checked. This happens
             // only inside a FilterView that has a view model.
-            e.Handled = true;
             if (AssociatedObject.FindParent<FilterView>(string.Empty)?.ViewModel == null)
             {
                 return;
             }
 
+            e.Handled = true;
             AssociatedObject.IsChecked = AssociatedObject.IsChecked == null || !AssociatedObject.IsChecked.Value;
         }
 
@@ -46,6 +46,7 @@ namespace Daldevik.Mvvm.theme.Behaviors
         {
             AssociatedObject.Checked -= AssociatedObject_Checked;
             AssociatedObject.Unchecked -= AssociatedObject_Unchecked;
+            AssociatedObject.PreviewMouseDown -= AssociatedObject_PreviewMouseDown;
             base.OnDetaching();
         }
 

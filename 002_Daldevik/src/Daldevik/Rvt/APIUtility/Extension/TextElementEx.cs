@@ -75,6 +75,7 @@ namespace Daldevik.Rvt.APIUtility.Extension
             while (fntHeight < textSizeInch)
             {
                 fntStep += 0.05f;
+                fnt.Dispose();
                 fnt = new System.Drawing.Font(fontTypeParam.Name, fntStep, fontStyle);
                 fntHeight = GetCapHeightInPixels(fnt);
             }
@@ -102,6 +103,7 @@ namespace Daldevik.Rvt.APIUtility.Extension
                 (int)sizeInPixel.Width, (int)sizeInPixel.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
             {
                 using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmp))
+                using (var format = new StringFormat(System.Drawing.StringFormatFlags.FitBlackBox))
                 {
                     graphics.FillRectangle(System.Drawing.Brushes.White, 0, 0, bmp.Width, bmp.Height);
                     // Each single return starts a new line. Each marker inside a line adds two
@@ -121,7 +123,7 @@ namespace Daldevik.Rvt.APIUtility.Extension
                             }
                             graphics.DrawString(ts[k], fnt, System.Drawing.Brushes.Black,
                                 new System.Drawing.RectangleF(0, j++ * fnt.Height, bmp.Width, bmp.Height),
-                                new StringFormat(System.Drawing.StringFormatFlags.FitBlackBox));
+                                format);
                         }
                     }
                 }
@@ -130,6 +132,8 @@ namespace Daldevik.Rvt.APIUtility.Extension
                 var cropped = bmp.CropWhiteBorder();
                 sizeInPixel = new SizeF((float)cropped.Width, (float)cropped.Height);
             }
+            fnt.Dispose();
+            f.Dispose();
 
             // Turns pixels back into inches by dividing by the DPI, then into feet with 0.0833333
             // (1/12).

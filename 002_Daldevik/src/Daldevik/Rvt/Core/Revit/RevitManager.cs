@@ -313,8 +313,9 @@ namespace Daldevik.Rvt.Core.Revit {
                         famins = null;
                         report.Failed("");
                     }
-                } catch (Exception) {
+                } catch (Exception e) {
                     tr.RollBack();
+                    report.Failed("Error Placing Family || " + e.Message);
                 }
                 report.Model = famins;
             },
@@ -408,8 +409,8 @@ namespace Daldevik.Rvt.Core.Revit {
         }
         /// <summary>
         /// Converts each markup entity to a model-space curve chain. Consecutive arcs of equal
-        /// radius are merged into one arc. It runs from the first arc's start point to the second
-        /// arc's end point, and passes through the first arc's end point.
+        /// radius and centre are merged into one arc. It runs from the first arc's start point to
+        /// the second arc's end point, and passes through the first arc's end point.
         /// </summary>
         private List<List<Curve>> GetModelSpaceCurves(PlacementFamilySettings placementSettings) {
             var entities = IssueModel.GetPlatformEntities();
@@ -423,7 +424,7 @@ namespace Daldevik.Rvt.Core.Revit {
                         Arc arc = modelSpaceCurves.Last() as Arc;
                         // The radii are compared exactly, so arcs whose radii differ only by
                         // rounding are kept separate.
-                        if (arc1.Radius == arc.Radius) {
+                        if (arc1.Radius == arc.Radius && arc1.Center.IsAlmostEqualTo(arc.Center)) {
                             modelSpaceCurves.Remove(arc);
                             curveMp = Arc.Create(arc.GetEndPoint(0), arc1.GetEndPoint(1), arc.GetEndPoint(1));
                         }
@@ -608,7 +609,7 @@ namespace Daldevik.Rvt.Core.Revit {
                             if (curveMp is Arc && modelSpaceCurves.LastOrDefault() is Arc arc2) {
                                 Arc arc1 = curveMp as Arc;
                                 Arc arc = modelSpaceCurves.Last() as Arc;
-                                if (arc1.Radius == arc.Radius) {
+                                if (arc1.Radius == arc.Radius && arc1.Center.IsAlmostEqualTo(arc.Center)) {
                                     modelSpaceCurves.Remove(arc);
                                     curveMp = Arc.Create(arc.GetEndPoint(0), arc1.GetEndPoint(1), arc.GetEndPoint(1));
                                 }
@@ -790,12 +791,14 @@ namespace Daldevik.Rvt.Core.Revit {
                 if (IssueModel.IssueData.PageModel.GetRelatedViewSheet() != null) {
                     // Drawing is skipped when the page has no related sheet, and the report is
                     // then returned unchanged as a non-failure.
-                    await RvtApi.RvtSys.RvtCommand.Execute("Draw MelbenixInsert", update => {
+                    var serviceReport = await RvtApi.RvtSys.RvtCommand.Execute("Draw MelbenixInsert", update => {
                         report = DrawRevitElement2(revitElement);
                         return;
 
                     },
                     TransactionKind.WithTransaction);
+                    if (serviceReport.IsFailed)
+                        report = serviceReport;
                 }
             }
             return report;
