@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Daldevik.Core.Graphics;
 using Daldevik.Core.Mvvm.Models;
 using Daldevik.Database;
+using Daldevik.Utility;
 using Xunit;
 using Sharp = PdfSharp.Pdf;
 
@@ -35,7 +37,7 @@ namespace Daldevik.Tests.Core
             File.Delete(_pdf);
         }
 
-        /// <summary>Two pages; page 0 holds three markups, page 1 one without /NM, and the catalog names the two review columns.</summary>
+        /// <summary>Two pages; page 0 holds three markups (the last one multiplied), page 1 one without /NM, and the catalog names the two review columns.</summary>
         private static string WritePdf()
         {
             var pdf = new Sharp.PdfDocument();
@@ -47,7 +49,7 @@ namespace Daldevik.Tests.Core
             page.Elements["/Annots"] = new Sharp.PdfArray(pdf,
                 Annot(pdf, "A1", "/Subj", Str("Cloud"), "/Contents", Str("Fix wall"), "/M", Str("D:20240102030405"), "/OC", layer.Reference, "/BSIColumnData", new Sharp.PdfArray(pdf, Str("Door : 900"), Str("Bob"))),
                 Annot(pdf, "B1", "/Subj", Str("Cloud"), "/BSIColumnData", new Sharp.PdfArray(pdf, Str("Basic Wall: Generic"), Str(""))),
-                Annot(pdf, "C1", "/Contents", Str("Note")));
+                Annot(pdf, "C1", "/Contents", Str("Note"), "/BM", new Sharp.PdfName("/Multiply"), "/CA", new Sharp.PdfReal(0.5)));
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
             pdf.Save(path);
             return path;
@@ -145,6 +147,43 @@ namespace Daldevik.Tests.Core
 
             // As LoadIssues and Issue.PrepareForRender find it again.
             Assert.Same(page.PdfNetPage.getAnnotation(0), page.GetAnnotation(issue.AnnotID));
+        }
+
+        [Fact]
+        public void BlendModeIsReadFromItsOwnKey()
+        {
+            var page = new PdfPage { DocumentModel = _doc, Number = 0 };
+            var annot = page.PdfNetPage.getAnnotation(2);
+            var issue = _doc.CreateIssueModel(page, annot, false);
+
+            Assert.Equal((BlendingMode.Multiply, BlendingMode.Multiply), (issue.BlendingMode, annot.BlendingModel()));
+        }
+
+        [Fact]
+        public void EachDocumentGetsItsOwnPageAlsoAfterAnotherIsDisposed()
+        {
+            var pdf = new Sharp.PdfDocument();
+            pdf.AddPage().Width = PdfSharp.Drawing.XUnit.FromPoint(1224);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            pdf.Save(path);
+            var other = new PdfDocument();
+            other.SetPdfDocument(path);
+            var mine = new PdfPage { DocumentModel = _doc, Number = 0 };
+            var theirs = new PdfPage { DocumentModel = other, Number = 0 };
+            var width = mine.PdfNetPage.width();
+
+            // Revision comparison: the old and the new document both show their first page.
+            Assert.Equal(1224, theirs.PdfNetPage.width());
+            other.Dispose();
+            Assert.Equal(width, mine.PdfNetPage.width());
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void PresetAndAllFilesKeepTheirOwnExtension()
+        {
+            var files = new[] { FileExtension.others, FileExtension.pst }.Select(o => Path.GetExtension(FileUtility.GetTempFile(Folders.others, o)));
+            Assert.Equal(new[] { ".others", ".pst" }, files);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Daldevik.Utility
         others = 0x0020,
 
         [Description("Preset File|*.pst")]
-        pst = 0x0020,
+        pst = 0x0800,
 
         [Description("Clash File|*.cla")]
         cla = 0x0040,

@@ -17,7 +17,7 @@ namespace Daldevik.Core.Graphics
         [Description("Subj")]       Subject = 0x20,
         Subtype = 0x40,
         [Description("CA")]         Transparency = 0x80,
-        [Description("BM")]         BlendingMode = 0x80,
+        [Description("BM")]         BlendingMode = 0x1000,
         [Description("OC")]         Layer = 0x100,
         IT = 0x200,
         State = 0x0400,

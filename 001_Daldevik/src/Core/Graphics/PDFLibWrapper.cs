@@ -215,7 +215,7 @@ namespace Daldevik.Core.Graphics
 
         public static BlendingMode BlendingModel(this PDFAnnotationNET annot)
         {
-            return annot.GetAttributeString(AnnotationKeys.Transparency).ToEnum(BlendingMode.Normal);
+            return annot.GetAttributeString(AnnotationKeys.BlendingMode).ToEnum(BlendingMode.Normal);
         }
 
         public static string Author(this PDFAnnotationNET annot)
@@ -471,7 +471,9 @@ namespace Daldevik.Core.Graphics
                 {
                     // Nums is a flat array of pairs, a page index followed by a label dictionary.
                     // So the loop reads odd positions as dictionaries and the item before each one
-                    // as the number. With 4 items this makes 2 page models.
+                    // as the number. Each pair starts a range of pages that runs up to the next
+                    // pair's index, so the pages before this index take the previous title. With
+                    // pairs at 0 and 3 this makes page models 0 to 3.
                     for (var i = 1; i < item.count(); i += 2)
                     {
                         PdfPage pageModel = new PdfPage();
@@ -482,6 +484,10 @@ namespace Daldevik.Core.Graphics
                         if (pageDic != null)
                         {
                             pageModel.Name = pageDic.GetString(PdfNames.PageTitle);
+                        }
+                        while (allPageModels.Count < pageModel.Number)
+                        {
+                            allPageModels.Add(new PdfPage { Number = allPageModels.Count, Name = allPageModels.LastOrDefault()?.Name });
                         }
                         allPageModels.Add(pageModel);
                     }
@@ -513,14 +519,14 @@ namespace Daldevik.Core.Graphics
 
                             PdfPage page;
 
-                            // Pages beyond those described by PageLabels get a placeholder model.
-                            // The number used is the zero-based page index, while labelled pages
-                            // keep the number read from the label array.
+                            // Pages past the last label pair belong to its range and take its
+                            // title; without PageLabels they get a placeholder model. The number
+                            // used is the zero-based page index, as for labelled pages.
                             if (allPageModels.Count - 1 < pageCount)
                             {
                                 page = new PdfPage();
                                 page.Number = pageCount;
-                                page.Name = "Title not Set";
+                                page.Name = allPageModels.LastOrDefault()?.Name ?? "Title not Set";
                                 allPageModels.Add(page);
                             }
                             else

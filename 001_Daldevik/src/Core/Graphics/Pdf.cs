@@ -54,6 +54,7 @@ namespace Daldevik.Core.Graphics
         StateModel,
         BSIColumnData,
         DisplayOrder,
+        [Description("BM")]
         BlendingMode,
         BSIAnnotColumns,
         S,

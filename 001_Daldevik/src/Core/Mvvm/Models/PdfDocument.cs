@@ -173,11 +173,11 @@ namespace Daldevik.Core.Mvvm.Models
                             issues.Add(model);
                         }
 
-                        // The issues list grows across pages and is never cleared, so each page
-                        // inserts the issues of all earlier pages again and issueAnnotcount counts
-                        // them more than once.
-                        DBManager.sq.InsertAll(issues);
-                        issueAnnotcount += issues.Count;
+                        // The issues list grows across pages and is never cleared, so only the
+                        // issues added for this page, past the issueAnnotcount already inserted,
+                        // are inserted.
+                        DBManager.sq.InsertAll(issues.Skip(issueAnnotcount));
+                        issueAnnotcount = issues.Count;
                         if (Globals.PlatformType == Platform.SA)
                             if (!bRendered)
                             {
@@ -437,9 +437,8 @@ namespace Daldevik.Core.Mvvm.Models
                 return;
 
             disposing = true;
-            // The page cache is static, so this also disposes a page loaded for any other
-            // document.
-            _currentLoadedPage?.Dispose();
+            // The page is released and forgotten, so it is never used or disposed again.
+            ResetPage();
             try
             {
                 this.Images.Clear();
@@ -467,10 +466,10 @@ namespace Daldevik.Core.Mvvm.Models
         }
 
         /// <summary>
-        /// Static, so one loaded page is shared by all PdfDocument instances; loading a page for
-        /// one document disposes the page another document was holding.
+        /// Each PdfDocument keeps its own loaded page, so two documents loaded side by side never
+        /// get or dispose each other's page.
         /// </summary>
-        static private PDFPageNET _currentLoadedPage;
+        private PDFPageNET _currentLoadedPage;
 
         /// <summary>
         /// we dont want to load a new page every time. hence storing currently loaded pdfnet page
@@ -482,7 +481,7 @@ namespace Daldevik.Core.Mvvm.Models
             if(this.Document != null)
             {
                 // Only a page with the same index is reused; any other page is disposed first, so
-                // at most one PDFPageNET is open at a time.
+                // at most one PDFPageNET of this document is open at a time.
                 if (_currentLoadedPage != null)
                 {
                     if (_currentLoadedPage.pageIndex() == pageModel.Number)
