@@ -176,6 +176,9 @@ namespace Daldevik.Tests.Core
             Assert.Equal(1224, theirs.PdfNetPage.width());
             other.Dispose();
             Assert.Equal(width, mine.PdfNetPage.width());
+
+            // A page the PDF no longer has (a revision with fewer pages) gives no page.
+            Assert.Null(new PdfPage { DocumentModel = _doc, Number = 99 }.PdfNetPage);
             File.Delete(path);
         }
 

@@ -493,6 +493,10 @@ namespace Daldevik.Core.Mvvm.Models
                     }
                 }
                 _currentLoadedPage = this.Document.loadPage(pageModel.Number);
+                // A page past the end of the PDF (a revision with fewer pages) cannot be loaded;
+                // parsing it would come back here for ever.
+                if (_currentLoadedPage == null)
+                    return null;
                 // Width is reset so Parse reads the page size again from the freshly loaded page.
                 pageModel.Width = 0;
                 pageModel.Parse();
