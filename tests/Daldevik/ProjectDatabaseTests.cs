@@ -86,7 +86,7 @@ namespace Daldevik.Tests.Core
             qc.Condition.AndExact("Comment", "it's");
             qc.Condition.ORString("Name", "a");
             qc.Order("Id desc");
-            Assert.Equal("Select * from SnapShot  where (Name = 'a' collate nocase) and (Comment = 'it''s' and FKey_Issue = '7' and SnapShot.DeletionFlag = '0') limit 20,10  Order by Id desc", qc.ExtractSearchCondition());
+            Assert.Equal("Select * from SnapShot  where (Name = 'a' collate nocase) and (Comment = 'it''s' and FKey_Issue = '7' and SnapShot.DeletionFlag = '0')  Order by Id desc limit 20,10", qc.ExtractSearchCondition());
 
             using (new TempProject())
             {
@@ -99,6 +99,68 @@ namespace Daldevik.Tests.Core
                 var injected = new SQLManager.QueryCondition();
                 injected.Condition.AndExact("Comment", "x' or '1'='1");
                 Assert.Equal("2", db.GetModels<SnapShot>(injected).Single().Code);
+            }
+        }
+
+        [Fact]
+        public void LimitedOrderedDistinctAndTopQueriesKeepToTheirRows()
+        {
+            using (new TempProject())
+            {
+                var db = Globals.DBManager;
+                var first = new Issue { Name = "First", Code = "1", AnnotID = "A1" };
+                var second = new Issue { Name = "Second", Code = "2", AnnotID = "A2" };
+                db.Insert(first);
+                db.Insert(second);
+                var shots = new[] { "Door", "Door", "Wall" }.Select(o => new SnapShot { Name = o, Code = "S" }).ToList();
+                shots.ForEach(o => o.Save());
+                first.AddChild(shots[0]);
+                first.AddChild(shots[1]);
+                second.AddChild(shots[2]);
+
+                var newest = new SQLManager.QueryCondition { Count = 1 };
+                newest.Order("Id desc");
+                Assert.Equal(shots[2].Id, db.GetModels<SnapShot>(newest).Single().Id);
+                var names = new SQLManager.QueryCondition();
+                names.AddDistinct("Name");
+                Assert.Equal(2, db.Count<SnapShot>(names));
+                // The table's highest Id belongs to the second issue; then the first's highest is deleted.
+                Assert.Equal(shots[1].Id, db.GetMaximumModel<SnapShot>(first, "Id").Id);
+                shots[1].Delete();
+                Assert.Equal(shots[0].Id, db.GetMaximumModel<SnapShot>(first, "Id").Id);
+            }
+        }
+
+        [Fact]
+        public void FailedActionsRollBackAndWritesStoreTypedValuesOnTheGivenConnection()
+        {
+            using (new TempProject())
+            {
+                var db = Globals.DBManager;
+                var result = db.RunInTransaction("Import", () =>
+                {
+                    new SnapShot { Name = "Half", Code = "H" }.Save();
+                    return new ValidationResult(Severity.NotAllowed);
+                });
+                Assert.Equal(Severity.NotAllowed, result.GetSeverity());
+                Assert.Empty(db.GetModels<SnapShot>());
+
+                var shot = new SnapShot { Name = "View", Code = "S" };
+                shot.Save();
+                db.Update(shot, nameof(SnapShot.DeletionFlag), true);
+                Assert.True(db.GetModel<SnapShot>(shot.Id).DeletionFlag);
+
+                var otherPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mx");
+                var other = new SQLManager();
+                other.SetupConnection(otherPath);
+                other.SetupTables(typeof(SnapShot));
+                var elsewhere = new SnapShot { Name = "Elsewhere", Code = "E" };
+                other.Insert(elsewhere);
+                db.Delete(typeof(SnapShot), $"Id = {elsewhere.Id}", other.sq);
+                Assert.Empty(other.GetModels<SnapShot>());
+                Assert.NotNull(db.GetModel<SnapShot>(shot.Id));
+                other.Dispose();
+                File.Delete(otherPath);
             }
         }
     }

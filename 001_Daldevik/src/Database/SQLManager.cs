@@ -55,9 +55,9 @@ namespace Daldevik.Database
 
         public void Update(AbsCore model, string property, object value)
         {
-            // Table and column names are put straight into the text; only the value and Id go
-            // through parameters, both as strings.
-            sq.Execute($"Update {model.GetEnumType()} set {property} = ? where {nameof(model.Id)} = ?", $"{value}", $"{model.Id}");
+            // Table and column names are put straight into the text; the value and Id go through
+            // parameters as they are, so a bool or DateTime is stored as the column stores it.
+            sq.Execute($"Update {model.GetEnumType()} set {property} = ? where {nameof(model.Id)} = ?", value, model.Id);
         }
 
         public TableMapping GetTable<T>()
@@ -79,8 +79,9 @@ namespace Daldevik.Database
         }
 
         /// <summary>
-        /// Overwrites the condition's SearchTable and appends a count column, so a QueryCondition
-        /// passed in is changed and should not be reused for a plain select.
+        /// Overwrites the condition's SearchTable and appends a count column (or, with distinct
+        /// columns, those columns), so a QueryCondition passed in is changed and should not be
+        /// reused for a plain select.
         /// </summary>
         public int Count<T>(QueryCondition qcond)
         {
@@ -89,9 +90,10 @@ namespace Daldevik.Database
             //Distinct Ids
             if (qcond.DistinctColumns.Any())
             {
-                // With distinct columns, for example A,B, this counts count(A,B) and Group By is
-                // left out because IsCount is set.
-                prefix = string.Join(",", qcond.DistinctColumns);
+                // With distinct columns, for example A,B, the select grouped by A,B is counted, one
+                // row per distinct combination, since count() takes a single column.
+                qcond.OnlyColumns.AddRange(qcond.DistinctColumns);
+                return sq.ExecuteScalar<int>("Select count(*) from (" + qcond.ExtractSearchCondition() + ")");
             }
             qcond.OnlyColumns.Add($"count({prefix})");
             qcond.IsCount = true;
@@ -109,9 +111,8 @@ namespace Daldevik.Database
             }
             sql = sql ?? sq;
             var map = sql.GetMapping(type);
-            // The delete always runs on sq through Query, even when another connection was passed;
-            // that connection only supplies the mapping.
-            Query(map, $"Delete from {type.Name} where {condition}");
+            // The delete runs on the connection passed in, or on sq when none is.
+            sql.Query(map, $"Delete from {type.Name} where {condition}");
         }
 
         public void Dispose()
@@ -137,10 +138,11 @@ namespace Daldevik.Database
         public T GetMaximumModel<T>(AbsCore parent, string v) where T : AbsCore
         {
 
-            // Example: v = "Num" on table Item gives "Num = (Select Max(Num) from Item)". The
-            // subquery spans the whole table, ignoring parent and deletion flag, so with a parent
-            // the row found may be null.
-            string condition = v + " = (Select Max(" + v + ") from " + typeof(T).Name + ")";
+            // Example: v = "Num" on table Item with a Page parent gives "Num = (Select Max(m.Num)
+            // from Item m where m.DeletionFlag = 0 and m.FKey_Page = Item.FKey_Page)", so the
+            // subquery spans the same rows as the outer query: the parent's, not deleted.
+            string scope = parent == null ? "" : " and m.FKey_" + parent.GetType().Name + " = " + typeof(T).Name + ".FKey_" + parent.GetType().Name;
+            string condition = v + " = (Select Max(m." + v + ") from " + typeof(T).Name + " m where m.DeletionFlag = 0" + scope + ")";
             return GetTop<T>(parent, condition);
         }
 
@@ -153,7 +155,8 @@ namespace Daldevik.Database
         public T GetMinimumModel<T>(AbsCore parent, string v) where T : AbsCore
         {
 
-            string condition = v + " = (Select Min(" + v + ") from " + typeof(T).Name + ")";
+            string scope = parent == null ? "" : " and m.FKey_" + parent.GetType().Name + " = " + typeof(T).Name + ".FKey_" + parent.GetType().Name;
+            string condition = v + " = (Select Min(m." + v + ") from " + typeof(T).Name + " m where m.DeletionFlag = 0" + scope + ")";
             return GetTop<T>(parent, condition);
         }
 
@@ -226,11 +229,13 @@ namespace Daldevik.Database
             {
                 IEnumerable<DataBaseTables> distTables = items.Select(o => o.ChildType).Distinct();
                 qCond.Parent = null;
-                // All linked child Ids go into one IN list; the same qCond is reused for every
-                // child table.
-                qCond.Condition.ColumnContains("Id", items.Select(o => o.ChildId.ToString()));
+                // The same qCond is reused for every child table, each time starting from the
+                // caller's and-terms, so it carries only that table's linked Ids and deletion flag.
+                var ands = qCond.Condition.Ands.ToList();
                 foreach (var tab in distTables)
                 {
+                    qCond.Condition.Ands = ands.ToList();
+                    qCond.Condition.ColumnContains("Id", items.Where(o => o.ChildType == tab).Select(o => o.ChildId.ToString()));
                     qCond.SearchTable = EnumManager.GetModelType(tab);
                     var d = GetModels(qCond);
                     belongstoparent.AddRange(d);
@@ -296,15 +301,15 @@ namespace Daldevik.Database
             List<T> belongstoparent = [];
             if (items.Any())
             {
-                // The Id OR conditions are added once, and the same query is run once per table in
-                // this list.
+                // The Id OR conditions are added once. GetModels<T> always reads T's own table, so
+                // the query runs once, for that table alone among the type's table flags.
                 var tables = EnumManager.GetModelTypes<DataBaseTables>(typeof(T).GetEnum<DataBaseTables>());
                 foreach (var tbl in items)
                 {
                     q.Condition.ORString("Id", tbl.ChildId.ToString());
                 }
 
-                foreach (var item in tables)
+                foreach (var item in tables.Where(o => o == typeof(T)))
                 {
                     var vS = GetModels<T>(q);
                     if (vS != null)
@@ -369,17 +374,27 @@ namespace Daldevik.Database
         }
 
         /// <summary>
-        /// transactionName is not used. The action runs first, then Commit, then Rollback only when
-        /// severity is above 1.
+        /// transactionName is not used. The action runs inside a transaction, which is rolled back
+        /// when severity is above 1 or the action throws, and committed otherwise.
         /// </summary>
         public ValidationResult RunInTransaction(string transactionName, Func<ValidationResult> act)
         {
-            var vr = act();
-            sq.Commit();
+            sq.BeginTransaction();
+            ValidationResult vr;
+            try
+            {
+                vr = act();
+            }
+            catch
+            {
+                sq.Rollback();
+                throw;
+            }
             if ((int)vr.GetSeverity() > 1)
             {
                 sq.Rollback();
             }
+            sq.Commit();
             return vr;
         }
 
@@ -551,9 +566,9 @@ namespace Daldevik.Database
                     distCols = "Group By " + string.Join(",", DistinctColumns.Select(o => o ?? ""));
                 }
                 string joins = string.Join(" ", JoinTables);
-                // Parts are joined in this order, so limit comes before Group By and Order by in
-                // the text.
-                return "Select " + onlyc + " from " + SearchTable.Name + " " + joins + " " + where + " " + limit + " " + distCols + " " + _order;
+                // Parts are joined in this order, so limit comes after Group By and Order by in the
+                // text, as SQL requires.
+                return "Select " + onlyc + " from " + SearchTable.Name + " " + joins + " " + where + " " + distCols + " " + _order + " " + limit;
             }
 
             public void Addcolumn(string name)

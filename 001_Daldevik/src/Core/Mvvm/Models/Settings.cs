@@ -206,7 +206,10 @@ namespace Daldevik.Core.Mvvm.Models
             {
                 Log.LogException(e, Severity.Critical,
                    $"Couldn't create a backup file for upgrading", DebugLog.Release);
-                // A failed backup stops the whole chain before any step changes the database.
+                // A failed backup stops the whole chain before any step changes the database, and
+                // the connection disposed above is opened again on the same file.
+                Globals.DBManager = new Database.SQLManager();
+                DBManager.SetupConnection(path);
                 return "Upgrade Failed";
             }
 
@@ -312,10 +315,10 @@ namespace Daldevik.Core.Mvvm.Models
                     string proj = jToken.Value<string>();
                     if (!string.IsNullOrEmpty(proj))
                     {
-                        // Sorting by time and then reversing stores the newest project first, and
-                        // StoreRecentPath stamps each with DateTime.Now, so the stored times
-                        // follow the call order and not the original times.
-                        var oldHistory = proj.JDeserialize<List<FlProject>>().OrderBy(o => o.ProjectTime).ToList();
+                        // Sorting newest first and then reversing stores the oldest project first,
+                        // and StoreRecentPath stamps each with DateTime.Now, so the stored times
+                        // follow the call order and the newest project gets the latest time.
+                        var oldHistory = proj.JDeserialize<List<FlProject>>().OrderByDescending(o => o.ProjectTime).ToList();
                         oldHistory.Reverse();
                         foreach (var item in oldHistory)
                         {
