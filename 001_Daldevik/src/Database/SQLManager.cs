@@ -394,7 +394,8 @@ namespace Daldevik.Database
             {
                 sq.Rollback();
             }
-            sq.Commit();
+            else
+                sq.Commit();
             return vr;
         }
 
