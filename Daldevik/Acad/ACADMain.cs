@@ -65,7 +65,7 @@ namespace Daldevik.Acad
             try
             {
                 // Skip Minimized
-                MainPage.Instance.ReloadView((uint)e.NewState != 0);
+                MainPage.Instance.ReloadView(e.NewState != StateEventIndex.Hide);
             }
             catch (Exception ex)
             {

@@ -64,8 +64,7 @@ namespace Daldevik.Database
         {
             // Returns null when no mapping with the type's name has been created or used on this
             // connection yet.
-            TableMapping item = sq.TableMappings.FirstOrDefault(o => o.TableName == typeof(T).Name);
-            return item;
+            return sq.TableMappings.FirstOrDefault(o => o.TableName == typeof(T).Name);
         }
 
         public int Count<T>(AbsCore parent)
@@ -101,7 +100,7 @@ namespace Daldevik.Database
             return sq.ExecuteScalar<int>(searchcondition);
         }
 
-        public void Delete(Type type, string condition, SQLiteConnection sql = null)
+        public void Delete(Type type, string condition, SQLiteConnection connection = null)
         {
             // An empty condition is refused so this can never turn into a delete of every row;
             // EraseTableValues is the way to clear a table.
@@ -109,10 +108,10 @@ namespace Daldevik.Database
             {
                 throw new ArgumentException("'condition' cannot be null or empty", nameof(condition));
             }
-            sql = sql ?? sq;
-            var map = sql.GetMapping(type);
+            connection = connection ?? sq;
+            var map = connection.GetMapping(type);
             // The delete runs on the connection passed in, or on sq when none is.
-            sql.Query(map, $"Delete from {type.Name} where {condition}");
+            connection.Query(map, $"Delete from {type.Name} where {condition}");
         }
 
         public void Dispose()
@@ -181,7 +180,7 @@ namespace Daldevik.Database
 
         public T GetMinimumModel<T>(string v) where T : AbsCore
         {
-            return GetMinimumModel<T>((AbsCore)null, v);
+            return GetMinimumModel<T>(parent: null, v);
         }
 
         public T GetModel<T>(long Id) where T : AbsCore
@@ -304,9 +303,9 @@ namespace Daldevik.Database
                 // The Id OR conditions are added once. GetModels<T> always reads T's own table, so
                 // the query runs once, for that table alone among the type's table flags.
                 var tables = EnumManager.GetModelTypes<DataBaseTables>(typeof(T).GetEnum<DataBaseTables>());
-                foreach (var tbl in items)
+                foreach (var link in items)
                 {
-                    q.Condition.ORString("Id", tbl.ChildId.ToString());
+                    q.Condition.ORString("Id", link.ChildId.ToString());
                 }
 
                 foreach (var item in tables.Where(o => o == typeof(T)))
@@ -390,7 +389,7 @@ namespace Daldevik.Database
                 sq.Rollback();
                 throw;
             }
-            if ((int)vr.GetSeverity() > 1)
+            if (vr.GetSeverity() > Severity.AllGood)
             {
                 sq.Rollback();
             }
@@ -447,11 +446,11 @@ namespace Daldevik.Database
             return GetModels(qc).Cast<ModelShareModel>();
         }
 
-        private IEnumerable<AbsCore> Query(TableMapping map, string v)
+        private IEnumerable<AbsCore> Query(TableMapping map, string sql)
         {
             // Rows are read with the mapping's type and cast to AbsCore, so the mapped type must
             // derive from AbsCore.
-            return sq.Query(map, v, Array.Empty<object>()).Cast<AbsCore>();
+            return sq.Query(map, sql, Array.Empty<object>()).Cast<AbsCore>();
         }
 
         public string GetDbPath()
@@ -760,24 +759,24 @@ namespace Daldevik.Database
 
             public void ORExact(string key, object value)
             {
-                string andstatement = GetConditionExactStatement(key, value);
-                if (Ors.Contains(andstatement))
+                string orStatement = GetConditionExactStatement(key, value);
+                if (Ors.Contains(orStatement))
                 {
 
                     return;
                 }
-                Ors.Add(andstatement);
+                Ors.Add(orStatement);
             }
 
             public void ORString(string key, object value)
             {
-                string andstatement = GetNoCaseStatement(key, value);
-                if (Ors.Contains(andstatement))
+                string orStatement = GetNoCaseStatement(key, value);
+                if (Ors.Contains(orStatement))
                 {
 
                     return;
                 }
-                Ors.Add(andstatement);
+                Ors.Add(orStatement);
             }
 
             public string ExtractAnd()

@@ -276,8 +276,7 @@ namespace Daldevik.Utility
 			List<string> filterStrings = new List<string>();
 			foreach (var ext in extensions)
 			{
-				string str = ext.GetDescription();
-				filterStrings.Add(str);
+				filterStrings.Add(ext.GetDescription());
 			}
 			return FileUtility.LoadFiles(string.Join("|",filterStrings), path, multiple);
 		}

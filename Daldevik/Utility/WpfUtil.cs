@@ -29,12 +29,12 @@ namespace Daldevik.Utility
             {
                 if (generic == null)
                 {
-                    string isoFilePath = string.Format(@"pack://application:,,,/{0};v{1};component/{2}",
+                    string packUri = string.Format(@"pack://application:,,,/{0};v{1};component/{2}",
                                               FileUtility.GetAssemblyName(),
                                               FileUtility.GetAssemblyVersion(),
                                               DefaultResourcePath.ToLower());
 
-                    generic = new ResourceDictionary() { Source = new Uri(isoFilePath, UriKind.RelativeOrAbsolute) };
+                    generic = new ResourceDictionary() { Source = new Uri(packUri, UriKind.RelativeOrAbsolute) };
                 }
 
                 // Load failures are logged and leave the element without the shared styles.
@@ -197,11 +197,11 @@ namespace Daldevik.Utility
         }
 
         /// <summary>
-        /// Get the window handler for any given Wpf window
+        /// Get the window handle for any given Wpf window
         /// </summary>
         /// <param name="window"></param>
         /// <returns></returns>
-        public static IntPtr GetWindowHandler(this System.Windows.Window window)
+        public static IntPtr GetWindowHandle(this System.Windows.Window window)
         {
             System.Windows.Interop.WindowInteropHelper helper =
                 new System.Windows.Interop.WindowInteropHelper(window);

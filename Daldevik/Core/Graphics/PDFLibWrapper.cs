@@ -163,10 +163,10 @@ namespace Daldevik.Core.Graphics
                 return false;
             }
 
-            var subtypeStr = annot.SubjectType();
+            var subtype = annot.GetSubtype();
             // Form widgets and links are not markup. Annotations with a State are status replies,
             // and AutoCAD SHX ones are drawing text. None of these count as valid markup.
-            if ((PDFSubType.Widget | PDFSubType.Link).HasFlag(subtypeStr))
+            if ((PDFSubType.Widget | PDFSubType.Link).HasFlag(subtype))
             {
                 return false;
             }
@@ -194,7 +194,7 @@ namespace Daldevik.Core.Graphics
         {
             double ca = 1;
             // Opacity defaults to 1, fully opaque, when the attribute is missing.
-            if (!annot.getAttrNum(AnnotationKeys.Transparency.GetDescription().ToString(), ref ca))
+            if (!annot.getAttrNum(AnnotationKeys.Transparency.GetDescription(), ref ca))
             {
                 ca = 1;
             }
@@ -208,7 +208,7 @@ namespace Daldevik.Core.Graphics
             return new System.Windows.Media.Matrix(matrix.a, matrix.b, matrix.c, matrix.d, matrix.e, matrix.f).GetRotation(false);
         }
 
-        public static PDFSubType SubjectType(this PDFAnnotationNET annot)
+        public static PDFSubType GetSubtype(this PDFAnnotationNET annot)
         {
             return annot.GetAttributeString(AnnotationKeys.Subtype).ToEnum(PDFSubType.Normal);
         }
@@ -280,7 +280,7 @@ namespace Daldevik.Core.Graphics
 
         public static string GetLayer(this PDFAnnotationNET annot)
         {
-            var value = annot.getAttribute(AnnotationKeys.Layer.GetDescription().ToString());
+            var value = annot.getAttribute(AnnotationKeys.Layer.GetDescription());
 
             if (value != null)
             {
@@ -538,17 +538,17 @@ namespace Daldevik.Core.Graphics
                             pageCount++;
 
                             page.DocumentModel = docModel;
-                            PDFDictArrayNET annot = annotsList[j];
+                            PDFDictArrayNET annotsArray = annotsList[j];
 
 
-                            if (annot != null)
+                            if (annotsArray != null)
                             {
                                 var pageIssues = new List<Issue>();
-                                var annotCount = annot.count();
+                                var annotCount = annotsArray.count();
 
-                                for (var defaultCounter = 0; defaultCounter < annotCount; defaultCounter++)
+                                for (var annotIndex = 0; annotIndex < annotCount; annotIndex++)
                                 {
-                                    var annotDic = annot.GetDictionary(defaultCounter);
+                                    var annotDic = annotsArray.GetDictionary(annotIndex);
                                     if (annotDic != null)
                                     {
                                         // Annotations that carry a StateModel are review replies
@@ -612,7 +612,7 @@ namespace Daldevik.Core.Graphics
                                                         issue.IssueNumber = ++totalCount;
                                                         issue.AnnotDic = annotDic;
                                                         // The key PDFAnnotationNET.id() gives a markup without /NM.
-                                                        issue.AnnotID = "#" + page.Number + "." + defaultCounter;
+                                                        issue.AnnotID = "#" + page.Number + "." + annotIndex;
                                                         ParseAnnotationDic(issue);
                                                         pageIssues.Add(issue);
                                                     }
@@ -841,7 +841,7 @@ namespace Daldevik.Core.Graphics
 
         private static PDFDictionaryNET GetDictionary(this PDFDictionaryNET valDict, PdfNames arrayName)
         {
-            var valPdfDicObjNET = valDict.getAttribute(arrayName.GetDescription().ToString());
+            var valPdfDicObjNET = valDict.getAttribute(arrayName.GetDescription());
             if (valPdfDicObjNET == null)
             {
                 return null;

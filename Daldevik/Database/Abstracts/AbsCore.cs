@@ -210,10 +210,10 @@ namespace Daldevik.Database.Abstracts
             var relationTable = DBManager.GetTable<Models.ModelShareModel>();
             // Stops quietly when the link table does not exist.
             if (relationTable is null) { return; }
-            var parentIds = DBManager.GetRelationShipModels<Models.ModelShareModel>(this, null).Concat(DBManager.GetRelationShipModels<Models.ModelShareModel>(null, this));
-            foreach (var nextId in parentIds)
+            var links = DBManager.GetRelationShipModels<Models.ModelShareModel>(this, null).Concat(DBManager.GetRelationShipModels<Models.ModelShareModel>(null, this));
+            foreach (var link in links)
             {
-                nextId.Terminate();
+                link.Terminate();
             }
         }
         #endregion

@@ -122,14 +122,14 @@ public class MainPageViewModel : ViewModel
     /// The parameter's text is parsed as a boolean ("True"/"False"); null means a plain save.
     /// Unparsable text throws and is logged.
     /// </summary>
-    public void Save(object objectTypeModel)
+    public void Save(object saveAsParameter)
     {
         try
         {
             var newFile = false;
-            if (objectTypeModel != null)
+            if (saveAsParameter != null)
                 newFile = (bool)new BooleanConverter()
-                    .ConvertFromString(objectTypeModel.ToString()!)!;
+                    .ConvertFromString(saveAsParameter.ToString()!)!;
             SaveAs(newFile);
         }
         catch (Exception ex)
@@ -217,7 +217,7 @@ public class MainPageViewModel : ViewModel
             Globals.DBManager.SetupConnection(newPath);
             sumView.ViewModel.SetStatusNote("Project Saved");
             sumView.ViewModel.ToolTip = newPath;
-            sumView.ViewModel.Title = Path.GetFileName(Path.GetFileName(newPath));
+            sumView.ViewModel.Title = Path.GetFileName(newPath);
             var proj = Settings.Instance.StoreRecentPath(newPath);
             IssueSummaryContext.AddRecentProject(proj);
             sumView.ViewModel.IsTempProject = false;
@@ -322,24 +322,24 @@ public class MainPageViewModel : ViewModel
         {
             askingUser = true;
             //if no issues there is no need to ask the user
-            if (flView.ViewModel.CurrentView?.DataContext is not IssueControlViewModel issueControlView)
-                issueControlView = flView.ViewModel.ViewStack.First().DataContext as IssueControlViewModel;
-            if (issueControlView!.Children.Any() && Globals.DBManager != null)
+            if (flView.ViewModel.CurrentView?.DataContext is not IssueControlViewModel issueControlViewModel)
+                issueControlViewModel = flView.ViewModel.ViewStack.First().DataContext as IssueControlViewModel;
+            if (issueControlViewModel!.Children.Any() && Globals.DBManager != null)
             {
                 var dbPath = Globals.DBManager.GetDbPath();
 
-                var result1 = ViewButtons.OK;
+                var answer = ViewButtons.OK;
                 if (dbPath.Contains("temp", StringComparison.OrdinalIgnoreCase))
                 {
                     var bottomBtns = ViewButtons.No | ViewButtons.Yes;
                     if (cancelOption)
                         bottomBtns |= ViewButtons.Cancel;
 
-                    result1 = AskUser("Save MelbeNix Project", "Do you want to save active MelbeNix project?",
+                    answer = AskUser("Save MelbeNix Project", "Do you want to save active MelbeNix project?",
                         bottomBtns, MessageIcon.Question);
                 }
 
-                switch (result1)
+                switch (answer)
                 {
                     case ViewButtons.OK:
                         result = true;
@@ -489,16 +489,16 @@ public class MainPageViewModel : ViewModel
     {
         if (ViewStack.Count > 0)
         {
-            var setView = CurrentView as Views.SettingsView;
+            var settingsView = CurrentView as Views.SettingsView;
 
             var view = ViewStack.Pop();
             CurrentView = view;
             await Task.Delay(100);
-            if (setView != null)
+            if (settingsView != null)
             {
-                if (setView.ViewModel.SaveRequested)
+                if (settingsView.ViewModel.SaveRequested)
                     await IssueSummaryContext.Reload();
-                setView?.ViewModel.Clean();
+                settingsView?.ViewModel.Clean();
             }
         }
     }

@@ -55,7 +55,7 @@ namespace Daldevik.Mvvm.Views
 		/// Hooked to DocumentActivated, so this runs whenever a drawing becomes the active one, not
 		/// only when it is first opened.
 		/// </summary>
-		void DwgOpened(object sender, Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventArgs e)
+		void DwgActivated(object sender, Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventArgs e)
 		{
             if (ACADManager.IsLocked)
                 return;
@@ -103,14 +103,14 @@ namespace Daldevik.Mvvm.Views
 
 		private void PlatForm_InitializeEvents_Acad()
 		{
-			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated += DwgOpened;
+			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated += DwgActivated;
 			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentDestroyed += DwgClosed;
 			((Autodesk.AutoCAD.Interop.AcadApplication)Autodesk.AutoCAD.ApplicationServices.Core.Application.AcadApplication).BeginQuit += App_BeginQuit;
 		}
 
 		private Task PlatForm_Clean_Acad()
 		{
-			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated -= DwgOpened;
+			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated -= DwgActivated;
 			Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentDestroyed -= DwgClosed;
 			return Task.CompletedTask;
 		}

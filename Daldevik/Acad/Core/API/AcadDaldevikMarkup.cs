@@ -51,8 +51,8 @@ namespace Daldevik.Acad.Core.API
             // The insertion point is the markup's top-left corner in platform coordinates. The
             // height vector uses MinY - MaxY, so it is negative and points down from that corner.
             Point p = Parent.Parent.ToPlatformPoint(new Point(BoundingBox.MinPoint.X, BoundingBox.MaxPoint.Y));
-            Point3d zero = new Point3d(new Plane(), new Point2d(p.X, p.Y));
-            _transientEntities.Add(new Tuple<Drawable, ObjectId>(new AcadDaldevikTransient(zero,
+            Point3d insertionPoint = new Point3d(new Plane(), new Point2d(p.X, p.Y));
+            _transientEntities.Add(new Tuple<Drawable, ObjectId>(new AcadDaldevikTransient(insertionPoint,
                                                             new Vector3d(Parent.Parent.Scale.ScaleX * (BoundingBox.MaxPoint.X - BoundingBox.MinPoint.X), 0, 0),
                                                             new Vector3d(0, Parent.Parent.Scale.ScaleY * (BoundingBox.MinPoint.Y - BoundingBox.MaxPoint.Y), 0),
                                                             RenderedAnnotation), ObjectId.Null));

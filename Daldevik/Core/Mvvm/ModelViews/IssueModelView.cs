@@ -270,7 +270,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
             if (IssueData.SubType == PDFSubType.FreeText && PDFLibWrapper.GetIT(IssueData.AnnotationNET) == IT.FreeTextCallout)
                 return curves;
 
-            if (IssueData.SubType == PDFSubType.FreeText && PDFLibWrapper.SubjectType(IssueData.AnnotationNET) == PDFSubType.FreeText)
+            if (IssueData.SubType == PDFSubType.FreeText && PDFLibWrapper.GetSubtype(IssueData.AnnotationNET) == PDFSubType.FreeText)
                 return curves;
             
             ConvertEntitiesFromPDF();

@@ -127,9 +127,9 @@ namespace Daldevik.Core.Mvvm.Models
         {
             var progress = viewModel.ProgressModels[0];
             progress.Mode = ProgressBarModelView.CountMode.Customized;
-            var num = Document.pageCount();
+            var pageCount = Document.pageCount();
             progress.Title = "Importing Markups";
-            progress.Maximum = num;
+            progress.Maximum = pageCount;
             this.ImportAnnotations(vmControlIssue, update);
         }
         

@@ -46,7 +46,7 @@ namespace Daldevik.Core.Mvvm.Models
         public ObjectId LayoutId = ObjectId.Null;
         public string FilePath = string.Empty;
 
-        static int ShetSetChangedEvent = int.MinValue;
+        static int sheetSetEventsCookie = int.MinValue;
 
         public class SheetSetChanged : IAcSmEvents
         {
@@ -209,18 +209,18 @@ namespace Daldevik.Core.Mvvm.Models
             var fileName = string.Empty;
             try
             {
-                var fl755API = new AcSmSheetSetMgr();
+                var sheetSetManager = new AcSmSheetSetMgr();
 
                 // Remove the previous listener
-                if (ShetSetChangedEvent != int.MinValue)
+                if (sheetSetEventsCookie != int.MinValue)
                 {
-                    fl755API.Unregister(ShetSetChangedEvent);
-                    ShetSetChangedEvent = int.MinValue;
+                    sheetSetManager.Unregister(sheetSetEventsCookie);
+                    sheetSetEventsCookie = int.MinValue;
                 }
 
                 // Add the Listener
-                ShetSetChangedEvent = fl755API.Register(new SheetSetChanged());
-                var dbEnum = fl755API.GetDatabaseEnumerator();
+                sheetSetEventsCookie = sheetSetManager.Register(new SheetSetChanged());
+                var dbEnum = sheetSetManager.GetDatabaseEnumerator();
                 // Only the first open sheet set database is searched.
                 var sDb = dbEnum.Next();
                 if (sDb == null) return string.Empty;
@@ -309,12 +309,12 @@ namespace Daldevik.Core.Mvvm.Models
             var bounds = new Rect(new System.Windows.Point(ext.MinPoint.X, ext.MinPoint.Y),
                                 new System.Windows.Point(ext.MaxPoint.X, ext.MaxPoint.Y));
             EvaluateTitleBlockOffset();
-            var dwgRatio = Math.Abs(Bbx.top - Bbx.bottom) / Math.Abs(Bbx.right - Bbx.left); var pdfRatio = Math.Abs(bounds.Bottom - bounds.Top) / Math.Abs(bounds.Right - bounds.Left);
+            var pdfRatio = Math.Abs(Bbx.top - Bbx.bottom) / Math.Abs(Bbx.right - Bbx.left); var dwgRatio = Math.Abs(bounds.Bottom - bounds.Top) / Math.Abs(bounds.Right - bounds.Left);
 
             // The height to width ratios of the PDF title block and the drawing extents must agree
             // within 1%. For example, ratios of 0.70 and 0.72 give |1 - 0.972| = 0.03, which is
             // too far apart, so the user is asked to pick the corners.
-            if (Math.Abs(1 - (Math.Abs(dwgRatio) / Math.Abs(pdfRatio))).Round(2) > 0.01)
+            if (Math.Abs(1 - (Math.Abs(pdfRatio) / Math.Abs(dwgRatio))).Round(2) > 0.01)
             {
                 System.Windows.Forms.MessageBox.Show(new WindowHandler(Autodesk.AutoCAD.ApplicationServices.Core.Application.MainWindow.Handle),
                                                      "Titleblock size could not be determined, please select 2 points to align PDF page with the layout.");
@@ -363,9 +363,9 @@ namespace Daldevik.Core.Mvvm.Models
         public System.Windows.Point GetScale()
         {
             if (TitleBlockModel == null) return new System.Windows.Point(1, 1);
-            var pdfRatio = TitleBlockModel.Bounds;
-            var xScale = (pdfRatio.Right - pdfRatio.Left) / (Bbx.right - Bbx.left);
-            var yScale = (pdfRatio.Bottom - pdfRatio.Top) / (Bbx.top - Bbx.bottom);
+            var titleBlockBounds = TitleBlockModel.Bounds;
+            var xScale = (titleBlockBounds.Right - titleBlockBounds.Left) / (Bbx.right - Bbx.left);
+            var yScale = (titleBlockBounds.Bottom - titleBlockBounds.Top) / (Bbx.top - Bbx.bottom);
             return new System.Windows.Point(xScale, yScale);
         }
 

@@ -431,7 +431,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
             GroupIssue.IsGroupRender = true;
             GroupIssue.ParentViewModel = GetParentViewModel<IssueSummaryViewModel>();
             // Uses ColView, not Children, so only issues that pass the current filter are grouped.
-            var issues = ((IEnumerable<IssueModelView>)ColView.Cast<IssueModelView>()).Where(o => o.IssueData.PageModel.Number == SelectedModel.IssueData.PageModel.Number)
+            var issues = ColView.Cast<IssueModelView>().Where(o => o.IssueData.PageModel.Number == SelectedModel.IssueData.PageModel.Number)
                 .ToList();
             for (var index = 0; index < issues.Count; index++)
             {
@@ -705,13 +705,13 @@ namespace Daldevik.Core.Mvvm.ViewModels
                       return;
                   }
 
-                  ColView.Filter = PredictFilter();
+                  ColView.Filter = CreateFilterPredicate();
                   // Gives the view a moment to refresh before the visible items are counted and
                   // checked for the selection.
                   await Task.Delay(20);
                   // The selection is dropped when the filter hides it, so no hidden issue stays
                   // rendered.
-                  if (DisplayCount == "0 /" || !ColView.Cast<object>().Any(o => o == (object)SelectedModel))
+                  if (DisplayCount == "0 /" || !ColView.Cast<object>().Any(o => o == SelectedModel))
                   {
                       SelectedModel = null;
                   }
@@ -736,7 +736,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
         /// shown only when its status matches a checked status, so with no status checked every
         /// issue is hidden.
         /// </summary>
-        private Predicate<object> PredictFilter()
+        private Predicate<object> CreateFilterPredicate()
         {
             FilterSettings filterSet = LastFilterViewModel.SettingModel;
             return x =>
@@ -770,11 +770,11 @@ namespace Daldevik.Core.Mvvm.ViewModels
                                    o => sheetNameNumber.Contains(o.Trim(), System.StringComparison.OrdinalIgnoreCase));
                 }
 
-                if (result && filterSet.Assignee != null && filterSet.Assignee != "Show All")
+                if (result && filterSet.Assignee != null && filterSet.Assignee != FilterViewModel.SHOWALL)
                 {
                     var ass = filterSet.Assignee;
                     // "Show Unassigned" matches issues whose assignee is an empty string.
-                    if (ass == "Show Unassigned")
+                    if (ass == FilterViewModel.SHOWUNASSIGNED)
                         ass = "";
                     result = model.Assignee.Equals(ass);
                 }
@@ -802,15 +802,15 @@ namespace Daldevik.Core.Mvvm.ViewModels
         {
             IsSortButtonOpened = false;
             var sortProperty = typeof(IssueModelView).GetProperty(filterName);
-            var propFound = false;
+            var isPageProperty = false;
             if (sortProperty == null)
             {
-                propFound = true;
+                isPageProperty = true;
                 sortProperty = typeof(PdfPage).GetProperty(filterName);
             }
 
             ColView.SortDescriptions.Clear();
-            string prefix = propFound ? "OriginalModel.PageModel." : "";
+            string prefix = isPageProperty ? "OriginalModel.PageModel." : "";
             if (sortProperty != null)
             {
                 string propName = prefix + sortProperty.Name;

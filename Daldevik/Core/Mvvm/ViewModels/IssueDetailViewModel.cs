@@ -135,7 +135,7 @@ public class IssueDetailViewModel : ViewModel, IStatutable
             issueCtrlModel.FilterModels();
             var totalCount = ColView.Cast<IssueModelView>().Count();
 
-            int prevIndex = PreviousIndex;
+            int selectedIndex = PreviousIndex;
             // When filtering changed the number of visible issues, for example after closing the
             // current one drops it from the view, the item now at PreviousIndex is already the
             // next issue, so the index is reused instead of advanced.
@@ -149,7 +149,7 @@ public class IssueDetailViewModel : ViewModel, IStatutable
                 // With the filtered count unchanged, advances PreviousIndex and selects the next
                 // item; ElementAt throws past the end, and the catch only logs it.
                 SelectedModel = ColView.Cast<IssueModelView>().ElementAt(++PreviousIndex);
-                prevIndex = PreviousIndex;
+                selectedIndex = PreviousIndex;
             }
             // PreviousCount must be stored after the comparison above, so the next call compares
             // against the count seen on this step.
@@ -157,7 +157,7 @@ public class IssueDetailViewModel : ViewModel, IStatutable
             // Only the new selection's index is passed to PrepareNextModel, one past PreviousIndex
             // when the count changed and one past the advanced index otherwise. PrepareNextModel
             // still updates the photo count only for an issue whose data is not yet parsed.
-            PrepareNextModel(prevIndex + 1);
+            PrepareNextModel(selectedIndex + 1);
             CheckNavigationStatus();
         }
         catch (Exception ex)
@@ -264,13 +264,13 @@ public class IssueDetailViewModel : ViewModel, IStatutable
             GoBack();
             return;
         }
-        var dwtailView = (IssueDetailView)UiView;
+        var detailView = (IssueDetailView)UiView;
         this.GetParentViewModel<IssueSummaryViewModel>().Platform_CleanSnapShotView();
         // The switches are skipped on AutoCAD, and on Revit, where they have no view model (Switches).
         if (Globals.PlatformType == Platform.SA)
         {
-            while (dwtailView.switchCtrl.ViewModel == null) await Task.Delay(10);
-            dwtailView.switchCtrl.ViewModel.SelectedModel = SelectedModel;
+            while (detailView.switchCtrl.ViewModel == null) await Task.Delay(10);
+            detailView.switchCtrl.ViewModel.SelectedModel = SelectedModel;
         }
         issueCtrlModel.SelectedModel = SelectedModel;
         StatusesContext.SelectedStatusModel = SelectedModel.IssueData.CustomStatus;

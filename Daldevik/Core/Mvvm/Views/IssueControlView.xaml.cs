@@ -19,7 +19,7 @@ namespace Daldevik.Core.Mvvm.Views
             InitializeComponent();
 
             Loaded+=IssueControlView_Loaded;
-            this.issueListCtrl.SizeChanged += MainPage_SizeChanged;
+            this.issueListCtrl.SizeChanged += IssueList_SizeChanged;
             this.IsVisibleChanged+=IssueControlView_IsVisibleChanged;
         }
 
@@ -44,7 +44,7 @@ namespace Daldevik.Core.Mvvm.Views
         /// </summary>
         private void ViewModel_CleanEvent(object sender, EventArgs e)
         {
-            this.issueListCtrl.SizeChanged-=MainPage_SizeChanged;
+            this.issueListCtrl.SizeChanged-=IssueList_SizeChanged;
             this.IsVisibleChanged -= IssueControlView_IsVisibleChanged;
             this.ViewModel.CleanEvent -= ViewModel_CleanEvent;
         }
@@ -69,7 +69,7 @@ namespace Daldevik.Core.Mvvm.Views
         /// <summary>
         /// Tracks the list's width, not the whole control's, with the same 15 offset.
         /// </summary>
-        void MainPage_SizeChanged(object sender, SizeChangedEventArgs e)
+        void IssueList_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             MainPage.Instance.ViewModel.Width = e.NewSize.Width-15;
         }

@@ -36,7 +36,7 @@ namespace Daldevik.Core.Mvvm.Views
             // CleanEvent never fires.
             WeakEventManager<ImageZoomer, EventArgs>.AddHandler(this.ImgZoomer.ImgZoomer, "DoubleClick", ImgZoomerControl_DoubleClick);
 
-            WeakEventManager<IssueDetailView, SizeChangedEventArgs>.AddHandler(this, "SizeChanged", MainPage_SizeChanged);
+            WeakEventManager<IssueDetailView, SizeChangedEventArgs>.AddHandler(this, "SizeChanged", IssueDetailView_SizeChanged);
             WeakEventManager<IssueDetailViewModel, EventArgs>.AddHandler(ViewModel, "CleanEvent", ViewModel_CleanEvent);
         }
 
@@ -50,7 +50,7 @@ namespace Daldevik.Core.Mvvm.Views
         /// </summary>
         private void ViewModel_CleanEvent(object sender, EventArgs e)
         {
-            WeakEventManager<IssueDetailView, SizeChangedEventArgs>.RemoveHandler(this, "SizeChanged", MainPage_SizeChanged);
+            WeakEventManager<IssueDetailView, SizeChangedEventArgs>.RemoveHandler(this, "SizeChanged", IssueDetailView_SizeChanged);
             WeakEventManager<ImageZoomer, EventArgs>.RemoveHandler(this.ImgZoomer.ImgZoomer, "DoubleClick", ImgZoomerControl_DoubleClick);
 
             foreach (var cleanable in this.FindDescendants<ICleanable>())
@@ -72,7 +72,7 @@ namespace Daldevik.Core.Mvvm.Views
         /// <summary>
         /// Unlike the issue list, this view passes its full width with no offset.
         /// </summary>
-        void MainPage_SizeChanged(object sender, SizeChangedEventArgs e)
+        void IssueDetailView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             MainPage.Instance.ViewModel.Width = e.NewSize.Width;
         }

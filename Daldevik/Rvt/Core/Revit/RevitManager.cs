@@ -433,7 +433,7 @@ namespace Daldevik.Rvt.Core.Revit {
                 }
                 platformCurves.Add(modelSpaceCurves);
             }
-            if (PDFLibWrapper.SubjectType(IssueModel.IssueData.AnnotationNET) != PDFSubType.FreeText) {
+            if (PDFLibWrapper.GetSubtype(IssueModel.IssueData.AnnotationNET) != PDFSubType.FreeText) {
                 PDFLibWrapper.GetIT(IssueModel.IssueData.AnnotationNET);
             }
             return platformCurves;
@@ -619,7 +619,7 @@ namespace Daldevik.Rvt.Core.Revit {
 
                         platformCurves.Add(modelSpaceCurves);
                     }
-                    var pdfSubtype = PDFLibWrapper.SubjectType(IssueModel.IssueData.AnnotationNET);
+                    var pdfSubtype = PDFLibWrapper.GetSubtype(IssueModel.IssueData.AnnotationNET);
                     // An empty curve set stops the drawing only for markups that are not free
                     // text, because text needs no curves. The lambda's return value is not passed
                     // back: this method returns true even when the drawing was skipped.

@@ -49,7 +49,6 @@ namespace Daldevik.Utility.Mvvm.Abstracts
 
         public virtual void Upgrade()
         {
-            var ver = Version;
             Version = VERSION_NUMBER;
         }
     }
@@ -150,9 +149,9 @@ namespace Daldevik.Utility.Mvvm.Abstracts
 
         public void TriggerPropertiesChanged(IEnumerable<string> props)
         {
-            foreach (var so1 in props)
+            foreach (var propertyName in props)
             {
-                TriggerPropertyChanged(so1);
+                TriggerPropertyChanged(propertyName);
             }
         }
     }

@@ -48,16 +48,16 @@ namespace Daldevik.Utility.Mvvm.ViewModels
             // when clicked.
             foreach (var item in buttonNames.ToList())
             {
-                var temp = new ButtonViewModel();
-                temp.Title = item;
-                temp.Command = () =>
+                var button = new ButtonViewModel();
+                button.Title = item;
+                button.Command = () =>
                 {
                     // The chosen title is recorded before the window closes, so callers reading
                     // SelectedStringAction after the dialog returns see it.
                     SelectedStringAction = item;
                     Window.GetWindow(UiView).Close();
                 };
-                Children.Add(temp);
+                Children.Add(button);
             }
 
         }

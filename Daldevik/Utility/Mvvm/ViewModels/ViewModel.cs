@@ -207,8 +207,8 @@ namespace Daldevik.Utility.Mvvm.ViewModels
         {
             while (ViewStack.Count > 0)
             {
-                FrameworkElement ff = ViewStack.Pop();
-                (ff.DataContext as ViewModel).Clean();
+                FrameworkElement view = ViewStack.Pop();
+                (view.DataContext as ViewModel).Clean();
             }
         }
 
@@ -351,11 +351,11 @@ namespace Daldevik.Utility.Mvvm.ViewModels
                 // SizeToContent.
                 win.Loaded += (o, e) =>
                 {
-                    var EWindow = Extensions.ImageEx.GetDPIScale(this.UiView);
-                    EWindow = new Point(1 / EWindow.X, 1 / EWindow.Y);
-                    win.Left *= EWindow.X;
-                    win.Top *= EWindow.Y;
-                    win.Width *= EWindow.X;
+                    var scale = Extensions.ImageEx.GetDPIScale(this.UiView);
+                    scale = new Point(1 / scale.X, 1 / scale.Y);
+                    win.Left *= scale.X;
+                    win.Top *= scale.Y;
+                    win.Width *= scale.X;
                 };
                 win.Content = msg;
 
@@ -368,7 +368,7 @@ namespace Daldevik.Utility.Mvvm.ViewModels
         }
 
         // don't remove
-        private async void LoopingMethod(Window ui)
+        private async void BlinkToolTip(Window ui)
         {
             for (int i = 0; i < 10; i++)
             {

@@ -10,25 +10,24 @@ namespace Daldevik.Core.Mvvm.Views.Behaviors
   using System.Windows.Interactivity;
 
   /// <summary>
-  /// Handles mouse button down even though the handler is named for button up; ClickCount is what
-  /// tells a double click from a single one.
+  /// Handles mouse button down; ClickCount is what tells a double click from a single one.
   /// </summary>
   internal class ClickBehavoir : Behavior<UserControl>
   {
     protected override void OnAttached()
     {
       base.OnAttached();
-      AssociatedObject.PreviewMouseLeftButtonDown += AssociatedObject_PreviewMouseLeftButtonUp;
+      AssociatedObject.PreviewMouseLeftButtonDown += AssociatedObject_PreviewMouseLeftButtonDown;
     }
 
     protected override void OnDetaching()
     {
       // unhook events
-      AssociatedObject.PreviewMouseLeftButtonDown -= AssociatedObject_PreviewMouseLeftButtonUp;
+      AssociatedObject.PreviewMouseLeftButtonDown -= AssociatedObject_PreviewMouseLeftButtonDown;
       base.OnDetaching();
     }
 
-    private void AssociatedObject_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void AssociatedObject_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
       var model = AssociatedObject.DataContext as IssueModelView;
       // Only issues owned by an IssueControlViewModel react; every other click is ignored.

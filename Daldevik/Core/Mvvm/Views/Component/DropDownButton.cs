@@ -85,9 +85,7 @@ namespace Daldevik.Core.Mvvm.Views.Component
           PopControl.Opened -= PopControl_Opened;
           PopControl.Closed -= PopControl_Closed;
 
-          // PopControl_MouseDown was attached to PreviewMouseUp, so it is detached from that same
-          // event here.
-          PopControl.PreviewMouseUp -= PopControl_MouseDown;
+          PopControl.PreviewMouseUp -= PopControl_PreviewMouseUp;
 
           PopControl?.ClearDependencies();
 
@@ -141,7 +139,7 @@ namespace Daldevik.Core.Mvvm.Views.Component
 
         if (PopControl != null)
         {
-          PopControl.PreviewMouseUp += PopControl_MouseDown;
+          PopControl.PreviewMouseUp += PopControl_PreviewMouseUp;
           PopControl.Opened += PopControl_Opened;
           PopControl.Closed += PopControl_Closed;
           PopControl.SnapsToDevicePixels = true;
@@ -211,7 +209,7 @@ namespace Daldevik.Core.Mvvm.Views.Component
     /// A mouse release inside the popup closes it unless StaysOpen is set; unchecking then closes
     /// the popup through OnUnchecked.
     /// </summary>
-    private void PopControl_MouseDown(object sender, MouseButtonEventArgs e)
+    private void PopControl_PreviewMouseUp(object sender, MouseButtonEventArgs e)
     {
       if (StaysOpen) { return; }
       this.IsChecked = false;

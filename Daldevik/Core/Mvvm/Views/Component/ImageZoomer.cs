@@ -249,18 +249,18 @@ namespace Daldevik.Core.Mvvm.Views.Component
 					imageFactor = img.ActualHeight / source.Height;
 				}
 				
-				Rect halfrec = Rect.Transform(absloutRec, new Matrix(imageFactor, 0.0, 0.0, imageFactor, 0.0, 0.0));
+				Rect displayRect = Rect.Transform(absloutRec, new Matrix(imageFactor, 0.0, 0.0, imageFactor, 0.0, 0.0));
 			
-				if (isWidth) st.ScaleX = img.ActualWidth / halfrec.Width;
-				else st.ScaleX = img.ActualHeight / halfrec.Height;
+				if (isWidth) st.ScaleX = img.ActualWidth / displayRect.Width;
+				else st.ScaleX = img.ActualHeight / displayRect.Height;
 				st.ScaleX = st.ScaleX > MAXZOOM ? MAXZOOM : st.ScaleX;
 				st.ScaleX = st.ScaleX < MINZOOM ? MINZOOM : st.ScaleX;
 				
 				st.ScaleY = st.ScaleX;
 
 				// Moves the area's centre to the centre of the displayed image.
-				tt.X = img.ActualWidth * 0.5 - (halfrec.Width * 0.5 + halfrec.X) * (st.ScaleX);
-				tt.Y = img.ActualHeight * 0.5 - (halfrec.Height * 0.5 + halfrec.Y) * (st.ScaleY);
+				tt.X = img.ActualWidth * 0.5 - (displayRect.Width * 0.5 + displayRect.X) * (st.ScaleX);
+				tt.Y = img.ActualHeight * 0.5 - (displayRect.Height * 0.5 + displayRect.Y) * (st.ScaleY);
 			}
 		}
 		private void child_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -307,7 +307,7 @@ namespace Daldevik.Core.Mvvm.Views.Component
 					var tt = GetTranslateTransform(child);
 					// Pan follows the offset from the press point, added to the translation saved
 					// at press.
-					Vector v = start - e.GetPosition((UIElement)this);
+					Vector v = start - e.GetPosition(this);
 					tt.X = origin.X - v.X;
 					tt.Y = origin.Y - v.Y;
 				}

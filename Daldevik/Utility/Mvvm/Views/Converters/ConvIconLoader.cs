@@ -115,7 +115,7 @@ namespace Daldevik.Utility.Mvvm.Views.Converters
             // Old and new colour pairs, separated by spaces or commas. "#000000,#FF0000" turns
             // black fills red. An odd count throws. Pairs apply in order, so "A B B C" ends with A
             // as C.
-            var colors = ChangeColors.ToString().Split(new string[] {" ", ",", },StringSplitOptions.RemoveEmptyEntries);
+            var colors = ChangeColors.Split(new string[] {" ", ",", },StringSplitOptions.RemoveEmptyEntries);
 
             if (colors.Length % 2 != 0)
                 throw new InvalidDataException();
