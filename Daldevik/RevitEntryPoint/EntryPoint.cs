@@ -101,7 +101,7 @@ namespace Daldevik.RevitEntryPoint
                 application.CreateRibbonTab("MelbeNix");
                 RibbonPanel panel =
                     application.CreateRibbonPanel("MelbeNix", "MelbeNix");
-                Type type = typeof(NavigatorCommand);
+                Type navigatorCommand = typeof(NavigatorCommand);
                 Type availCommand = GetType();
                 Type aboutCommand = typeof(AboutCommand);
                 Type helpCommand = typeof(HelpCommand);
@@ -122,7 +122,7 @@ namespace Daldevik.RevitEntryPoint
                 string iconpath10 = Path.Combine(resourcesPath, "FL License 16-8");
                 List<PushButtonData> buttons = new List<PushButtonData>();
                 List<PushButtonData> stacks = new List<PushButtonData>();
-                buttons.Add(CreateButtonData("Navigator", type, availCommand,
+                buttons.Add(CreateButtonData("Navigator", navigatorCommand, availCommand,
                     iconpath5, iconpath6));
                 buttons.Add(CreateButtonData("About", aboutCommand, availCommand, iconpath1,
                     iconpath2));
@@ -266,10 +266,10 @@ namespace Daldevik.RevitEntryPoint
                     return;
                 }
 
-                Settings docSet2 = Settings.LoadSettings();
+                Settings settings = Settings.LoadSettings();
                 // Restores the open or closed state saved for Revit by
                 // DockableFrameVisibilityChanged.
-                SetWindowVisibility(docSet2.WindowStateDic[Platform.REVIT]);
+                SetWindowVisibility(settings.WindowStateDic[Platform.REVIT]);
             }
             catch (Exception ex)
             {

@@ -59,7 +59,7 @@ namespace RvtApiEx
 	}
 	public static partial class RvtApi
 	{
-		public static int RevitProduct { get; set; }
+		public static int RevitVersion { get; set; }
 		public static UIApplication UiApp { get; set; }
 		public static UIDocument UiDoc => UiApp.ActiveUIDocument;
 		public static UIControlledApplication UcApp { get; set; }

@@ -21,9 +21,9 @@ namespace RvtApiEx
         {
             public static void RefreshWindow()
             {
-                var hWnd1 = WindowsEx.GetForegroundWindow();
+                var foregroundWindow = WindowsEx.GetForegroundWindow();
                 WindowsEx.BringWindowToFront(ComponentManager.ApplicationWindow);
-                WindowsEx.SetForegroundWindow(hWnd1);
+                WindowsEx.SetForegroundWindow(foregroundWindow);
             }
             /// <summary>
             /// Runs the action inside a new transaction, unless the document is already modifiable
@@ -59,7 +59,7 @@ namespace RvtApiEx
                 {
                     // Stores the major version number, which is used to find the main window title
                     // when dismissing dialogs.
-                    RvtApi.RevitProduct = int.Parse(rvtVer);
+                    RvtApi.RevitVersion = int.Parse(rvtVer);
                 }
                 // Disposes any earlier command so that repeated setup keeps only one handler.
                 RvtCommand?.Dispose();
@@ -128,7 +128,7 @@ namespace RvtApiEx
                             {
                                 // Sends Escape to the main window, whose title includes the stored
                                 // product version, to close the dialog for the listed failures.
-                                WindowsEx.KillDialog(("{ESC}"), "Autodesk Revit " + RevitProduct);
+                                WindowsEx.KillDialog(("{ESC}"), "Autodesk Revit " + RevitVersion);
                                 return FailureProcessingResult.Continue;
                             }
                         }

@@ -299,20 +299,20 @@ namespace Daldevik.Mvvm.Views
             // defaults reloaded.
             if (ViewModel.CurrentView != null)
             {
-                IssueSummaryView if_view = null;
+                IssueSummaryView summaryView = null;
                 if (ViewModel.CurrentView is SettingsView)
                 {
                     // From settings, the first view on the stack is taken as the issue summary; if
-                    // it or the current view is not an IssueSummaryView, if_view is null and the
+                    // it or the current view is not an IssueSummaryView, summaryView is null and the
                     // next access throws.
-                    if_view = ViewModel.ViewStack.First() as IssueSummaryView;
+                    summaryView = ViewModel.ViewStack.First() as IssueSummaryView;
                 }
                 else
                 {
-                    if_view = ViewModel.CurrentView as IssueSummaryView;
+                    summaryView = ViewModel.CurrentView as IssueSummaryView;
                 }
                 
-                var issueControl = if_view.ViewModel.IssueControlContext;
+                var issueControl = summaryView.ViewModel.IssueControlContext;
                 if (issueControl != null)
                 {
                     issueControl.SelectedModel = null;

@@ -14,18 +14,18 @@ namespace RvtApiEx.Extension
 	{
 		private static List<Element> GetFromDocument(Document doc, View v, BuiltInCategory[] bics)
 		{
-			IList<ElementFilter> filterDuctNPipe = new List<ElementFilter>(bics.Count());
+			IList<ElementFilter> categoryFilters = new List<ElementFilter>(bics.Count());
 			foreach (var bic in bics)
 			{
-				filterDuctNPipe.Add(new ElementCategoryFilter(bic));
+				categoryFilters.Add(new ElementCategoryFilter(bic));
 			}
 
-			LogicalOrFilter fltWall = new LogicalOrFilter(filterDuctNPipe);
+			LogicalOrFilter categoryFilter = new LogicalOrFilter(categoryFilters);
 
 			// A null view means the whole document is searched.
 			var collector = v == null ? new FilteredElementCollector(doc) : new FilteredElementCollector(doc, v.Id);
 			collector
-				.WherePasses(fltWall)
+				.WherePasses(categoryFilter)
 				.WhereElementIsNotElementType();
 			return collector.ToList();
 		}

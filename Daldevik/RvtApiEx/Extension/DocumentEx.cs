@@ -9,7 +9,7 @@ namespace RvtApiEx.Extension
 		/// Matches a link by the full path of its loaded document. Links that are not loaded have
 		/// no document and are skipped.
 		/// </summary>
-		public static RevitLinkInstance GetLinkedDocument(this Document doc, string path)
+		public static RevitLinkInstance GetLinkInstance(this Document doc, string path)
 		{
 			var revitLinkInstances = new FilteredElementCollector(doc)
 			   .WhereElementIsNotElementType()
@@ -21,12 +21,12 @@ namespace RvtApiEx.Extension
 		}
 		public static Transform GetTransformFromLink(this Document doc, string path)
 		{
-			var linkedDoc = doc.GetLinkedDocument(path);
-			if (linkedDoc == null)
+			var linkInstance = doc.GetLinkInstance(path);
+			if (linkInstance == null)
 				return null;
 			// The inverse maps points from host coordinates into link coordinates. Returns null
 			// when no link matches.
-			return linkedDoc.GetTotalTransform().Inverse;
+			return linkInstance.GetTotalTransform().Inverse;
 		}
 
 	}

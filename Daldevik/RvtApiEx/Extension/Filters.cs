@@ -13,7 +13,7 @@ namespace RvtApiEx.Extension
             public System.Collections.Generic.List<ElementId> avoid = new System.Collections.Generic.List<ElementId>();
             public ElementFilter elfilt = null;
             public FindReferenceTarget reftarget = FindReferenceTarget.All;
-            public bool hitinkedelements = false;
+            public bool HitLinkedElements = false;
             public Category LinkedCatFilter = null;
         }
 
@@ -48,7 +48,7 @@ namespace RvtApiEx.Extension
                 refIntersector = new ReferenceIntersector(tracop.Targetelements, tracop.reftarget, v);
             else refIntersector = new ReferenceIntersector(v);
             // Links are searched only when requested; LinkedCatFilter is not read here.
-            refIntersector.FindReferencesInRevitLinks = tracop.hitinkedelements;
+            refIntersector.FindReferencesInRevitLinks = tracop.HitLinkedElements;
             refIntersector.TargetType = tracop.reftarget;
             var refs = refIntersector.Find(tracop.Point, tracop.RayDirection);
 

@@ -28,7 +28,7 @@ namespace RvtApiEx.Extension
         /// <summary>
         /// Finds the closest level near the provided elevation, by default arranging and gathering levels prior comparison
         /// </summary>
-        public static Autodesk.Revit.DB.Level GetLevel(this XYZ bbx)
+        public static Autodesk.Revit.DB.Level GetLevel(this XYZ point)
         {
             var ids = LevelEx.ArrangeLevels();
             Autodesk.Revit.DB.Level RevitLevel = null;
@@ -42,16 +42,16 @@ namespace RvtApiEx.Extension
                 if (RevitLevel == null)
                 {
                     RevitLevel = UpperLevel;
-                    proximity = Math.Abs(UpperLevel.Elevation - bbx.Z);
+                    proximity = Math.Abs(UpperLevel.Elevation - point.Z);
                 }
 
                 else
                 {
                     // A strict comparison keeps the earlier, lower level on ties.
-                    if (Math.Abs(UpperLevel.Elevation - bbx.Z) < proximity)
+                    if (Math.Abs(UpperLevel.Elevation - point.Z) < proximity)
                     {
                         RevitLevel = UpperLevel;
-                        proximity = Math.Abs(UpperLevel.Elevation - bbx.Z);
+                        proximity = Math.Abs(UpperLevel.Elevation - point.Z);
                     }
                 }
             }

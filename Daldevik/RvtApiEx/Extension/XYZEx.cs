@@ -19,7 +19,7 @@ namespace RvtApiEx.Extension
             // is applied.
             var view = RvtApi.UiDoc.ActiveGraphicalView;
             var transform = view.CropBox.Transform;
-            var modelCenter = XYZ.Zero;
+            var viewportOffset = XYZ.Zero;
             if (viewPort != null)
             {
                 view = viewPort.Document.GetElement(viewPort.ViewId) as View;
@@ -29,15 +29,15 @@ namespace RvtApiEx.Extension
                 var viewCenter = new XYZ(vcenter.U, vcenter.V, 0);
                 var vpoln = viewPort.GetBoxOutline();
                 var vpcenter = (vpoln.MinimumPoint + vpoln.MaximumPoint) / 2;
-                var modelCenter2 = new XYZ(vpcenter.X, vpcenter.Y, 0);
+                var viewportCenter = new XYZ(vpcenter.X, vpcenter.Y, 0);
                 // This is the shift between the viewport centre on the sheet and the view outline
                 // centre, so sheet points are measured relative to the view.
-                modelCenter = modelCenter2.Subtract(viewCenter);
+                viewportOffset = viewportCenter.Subtract(viewCenter);
             }
             int scale = view.Scale;
             // Sheet distances are multiplied by the view scale to get model distances. For
             // example, an offset of 0.01 at scale 100 becomes 1.0 in model units.
-            return transform.OfPoint((pointOnSheet - modelCenter) * scale);
+            return transform.OfPoint((pointOnSheet - viewportOffset) * scale);
         }
 
         /// <summary>

@@ -68,19 +68,19 @@ namespace Daldevik.Core.Graphics.Models
 
             // Top-left of the visible area: X from the first corner, Y from the second, because
             // screen Y grows downward.
-            var ptMin = new XYZ((float)pts[0].X, (float)pts[1].Y, 0);
+            var viewTopLeft = new XYZ((float)pts[0].X, (float)pts[1].Y, 0);
             
             var bbx = UpdateBoundingBox();
-            var pt1 = new XYZ(bbx.Min.X, bbx.Max.Y, 0);
+            var blockTopLeft = new XYZ(bbx.Min.X, bbx.Max.Y, 0);
  
             // Pixels per model unit along each axis, e.g. a 1000 px wide window showing 2 units
             // across gives 500. A zero-width zoom span divides by zero.
             var xRatio = (float)System.Math.Abs((rect.Right - rect.Left) / pts[1].Subtract(pts[0]).X);
             var yRatio = (float)System.Math.Abs((rect.Bottom - rect.Top) / pts[1].Subtract(pts[0]).Y);
 
-            Left = (float)(xRatio * (pt1.Subtract(ptMin).X));
+            Left = (float)(xRatio * (blockTopLeft.Subtract(viewTopLeft).X));
             // Negated because model Y grows upward while window Y grows downward.
-            Top = (float)(yRatio * -(pt1.Subtract(ptMin).Y));
+            Top = (float)(yRatio * -(blockTopLeft.Subtract(viewTopLeft).Y));
 
             ScaledWidth = xRatio * bbx.Width();
             ScaledHeight = yRatio * bbx.Height();

@@ -627,8 +627,6 @@ namespace Daldevik.Core.Mvvm.ModelViews
         {
             try
             {
-                var issueSummary = GetParentViewModel<IssueSummaryViewModel>();
-
                 // Group renders skip the per-issue license and sheet validation.
                 if (IsGroupRender == false && ValidateMarkupForRender() == false)
                 {
@@ -743,10 +741,10 @@ namespace Daldevik.Core.Mvvm.ModelViews
                                 for (int l = 3; l < subPath.pts.Length; l += 3)
                                 {
                                     tpdfpointnet start = subPath.pts[l - 3];
-                                    tpdfpointnet middle = subPath.pts[l - 2];
-                                    tpdfpointnet middle1 = subPath.pts[l - 1];
+                                    tpdfpointnet control1 = subPath.pts[l - 2];
+                                    tpdfpointnet control2 = subPath.pts[l - 1];
                                     tpdfpointnet end = subPath.pts[l];
-                                    BizierEntity entity = new BizierEntity(start, middle, middle1, end);
+                                    BizierEntity entity = new BizierEntity(start, control1, control2, end);
                                     entities.Add(entity);
                                 }
                                 break;
@@ -782,7 +780,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
                 // displayed.
                 if (ParentViewModel is IssueControlViewModel issueControl && issueControl.SelectedModel == this)
                 {
-                    issueControl.SelectedModel.DisplayMarkup = !((IssueControlViewModel)ParentViewModel).SelectedModel.DisplayMarkup;
+                    issueControl.SelectedModel.DisplayMarkup = !issueControl.SelectedModel.DisplayMarkup;
                 }
             }
             catch (Exception ex)
@@ -845,9 +843,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
         {
             try
             {
-                System.Drawing.Bitmap image = null;
-                image = await Platform_CaptureImage();
-                var issue = IssueData;
+                System.Drawing.Bitmap image = await Platform_CaptureImage();
                 SnapShot snapshot = new SnapShot();
                 // If the capture returns no image, the snapshot is still saved and attached, but
                 // with no comment or image bytes.
@@ -865,7 +861,7 @@ namespace Daldevik.Core.Mvvm.ModelViews
                     memoryStream.Dispose();
                 }
                 snapshot.Save();
-                issue.AddChild(snapshot);
+                IssueData.AddChild(snapshot);
                 UpdatePhotoCount();
                 return snapshot;
             }

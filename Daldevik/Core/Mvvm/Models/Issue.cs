@@ -322,8 +322,7 @@ namespace Daldevik.Core.Mvvm.Models
                     continue;
                 }
 
-                var v = "";
-                if (!CustomColumnData.TryGetValue(k, out v))
+                if (!CustomColumnData.TryGetValue(k, out _))
                 {
                     CustomColumnData.Add(k, "");
                 }

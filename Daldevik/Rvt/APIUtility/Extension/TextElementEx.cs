@@ -56,7 +56,7 @@ namespace Daldevik.Rvt.APIUtility.Extension
 
             // Text size is in feet. Multiplying by 12 and by the DPI turns it into pixels.
             // Example: 3/32 inch text is 0.0078125 ft, which gives 9 px at 96 DPI.
-            float textSizeInch = (float)(textElement.Symbol.get_Parameter(BuiltInParameter.TEXT_SIZE).AsDouble() * 12d * dpiXcof);
+            float textSizeInPixels = (float)(textElement.Symbol.get_Parameter(BuiltInParameter.TEXT_SIZE).AsDouble() * 12d * dpiXcof);
             System.Drawing.FontStyle fontStyle = System.Drawing.FontStyle.Regular;
             if (boldVal || italicVal | underlineVal)
             {
@@ -68,15 +68,15 @@ namespace Daldevik.Rvt.APIUtility.Extension
             System.Drawing.Font fnt = new System.Drawing.Font(fontTypeParam.Name, 10, fontStyle);
 
             var fntHeight = 0f;
-            var fntStep = 0.1f;
+            var fontSize = 0.1f;
             // Grows the font in steps of 0.05 points until its cap height reaches the target pixel
             // height. This ends only when the target is reachable, and a zero target skips the
             // loop.
-            while (fntHeight < textSizeInch)
+            while (fntHeight < textSizeInPixels)
             {
-                fntStep += 0.05f;
+                fontSize += 0.05f;
                 fnt.Dispose();
-                fnt = new System.Drawing.Font(fontTypeParam.Name, fntStep, fontStyle);
+                fnt = new System.Drawing.Font(fontTypeParam.Name, fontSize, fontStyle);
                 fntHeight = GetCapHeightInPixels(fnt);
             }
 
@@ -130,7 +130,7 @@ namespace Daldevik.Rvt.APIUtility.Extension
                 // Cropping the white border leaves only the inked area, and that becomes the
                 // measured size.
                 var cropped = bmp.CropWhiteBorder();
-                sizeInPixel = new SizeF((float)cropped.Width, (float)cropped.Height);
+                sizeInPixel = new SizeF(cropped.Width, cropped.Height);
             }
             fnt.Dispose();
             f.Dispose();

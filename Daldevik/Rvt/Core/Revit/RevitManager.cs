@@ -189,7 +189,7 @@ namespace Daldevik.Rvt.Core.Revit {
             // A hosting behaviour of 0 sends the family to direct placement at the markup centre.
             // Any other value needs a host, so the user picks the placement in the plan view
             // instead.
-            if (((Element)doc.OwnerFamily).get_Parameter(BuiltInParameter.FAMILY_HOSTING_BEHAVIOR).AsInteger() == 0) {
+            if (doc.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_HOSTING_BEHAVIOR).AsInteger() == 0) {
                 report = await PlaceNonHostFamily(placementSettings);
             } else {
                 report = await PlaceHostFamily(placementSettings);
