@@ -115,9 +115,9 @@ namespace Daldevik.Core.Mvvm.ViewModels
                 return;
 
             // The markup contents are expected to be a JSON array of {X, Y} page points.
-            var minesJsonObj = JsonConvert.DeserializeObject<IEnumerable<MxPoint>>(markup.Contents);
+            var markupPoints = JsonConvert.DeserializeObject<IEnumerable<MxPoint>>(markup.Contents);
 
-            var points = minesJsonObj.Select(o => new Point(o.X, o.Y)).ToArray();
+            var points = markupPoints.Select(o => new Point(o.X, o.Y)).ToArray();
 
             if (points == null || !points.Any())
                 return;
@@ -132,8 +132,8 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
                     try
                     {
-                        var split = markup.Subject;
-                        if (string.IsNullOrEmpty(split))
+                        var subject = markup.Subject;
+                        if (string.IsNullOrEmpty(subject))
                         {
                             AlertUser("Instructions", "Missing insert attribute.");
                             t.RollBack();
@@ -143,7 +143,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
                         // The subject must hold exactly six ':' separated fields, in this order:
                         // element kind, type name, system name, scale, offset and size. Any other
                         // count is rejected before any geometry is made.
-                        pars = split.Split(':').Select(o => o.Trim()).ToArray();
+                        pars = subject.Split(':').Select(o => o.Trim()).ToArray();
 
                         if (pars.Length != 6)
                         {
@@ -233,17 +233,17 @@ namespace Daldevik.Core.Mvvm.ViewModels
                     if (pars[3].Contains("\""))
                     {
                         var unit = RvtApi.Doc.GetUnits();
-                        var modelScale = pars[3].Split('=');
+                        var scaleParts = pars[3].Split('=');
                         var paperUnit = 1d;
                         var modelUnit = 1d;
                         var error = "";
 
                         // TryParse leaves error empty on success. The model part is parsed only
                         // when the paper part parsed, so a paper error is not overwritten.
-                        UnitFormatUtils.TryParse(unit, SpecTypeId.Length, modelScale[0], out paperUnit, out error);
+                        UnitFormatUtils.TryParse(unit, SpecTypeId.Length, scaleParts[0], out paperUnit, out error);
 
-                        if (modelScale.Length == 2 && string.IsNullOrEmpty(error))
-                            UnitFormatUtils.TryParse(unit, SpecTypeId.Length, modelScale[1], out modelUnit, out error);
+                        if (scaleParts.Length == 2 && string.IsNullOrEmpty(error))
+                            UnitFormatUtils.TryParse(unit, SpecTypeId.Length, scaleParts[1], out modelUnit, out error);
 
                         if (!string.IsNullOrEmpty(error))
                         {
@@ -314,8 +314,8 @@ namespace Daldevik.Core.Mvvm.ViewModels
                             case RevitElement.Ducts:
                                 // Only ducts take the size field. Pipes and conduits are sized by
                                 // their type name alone.
-                                var pipeSize = pars[5].StripUnits().ToDouble();
-                                connector = rd.PlaceDuct(pars[1], curve, null, pars[2], connector, offset, pipeSize);
+                                var ductSize = pars[5].StripUnits().ToDouble();
+                                connector = rd.PlaceDuct(pars[1], curve, null, pars[2], connector, offset, ductSize);
                                 break;
                             case RevitElement.Conduits:
                                 connector = rd.PlaceConduit(pars[1], curve, null, connector, offset);
@@ -407,21 +407,21 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
                             if (famParam != null)
                             {
-                                var valstr = famParam.AsValueString();
+                                var familyAndType = famParam.AsValueString();
 
                                 // Elements with no family and type text are skipped entirely, and
                                 // any detail curve text already collected for them is dropped.
-                                if (string.IsNullOrEmpty(valstr))
+                                if (string.IsNullOrEmpty(familyAndType))
                                     continue;
 
-                                text.Add(valstr);
+                                text.Add(familyAndType);
                                 // For MEP curves, the line order after the family and type is:
                                 // system type name, view scale, first size, second size. This
                                 // roughly matches the six field insert attribute read by
                                 // Platform_PastPipes.
-                                if (elem is MEPCurve tester)
+                                if (elem is MEPCurve mepCurve)
                                 {
-                                    text.Add(tester.MEPSystem == null ? "" : elem.Document.GetElement(tester.MEPSystem.GetTypeId()).Name);
+                                    text.Add(mepCurve.MEPSystem == null ? "" : elem.Document.GetElement(mepCurve.MEPSystem.GetTypeId()).Name);
                                     text.Add(RvtApi.UiDoc.ActiveGraphicalView.GetScale().ToString());
 
                                     if (elem is Pipe)
@@ -450,17 +450,17 @@ namespace Daldevik.Core.Mvvm.ViewModels
                 }
                 if (revitList.Any())
                 {
-                    CopyDialogView cpdia = new CopyDialogView();
+                    CopyDialogView copyDialog = new CopyDialogView();
 
                     // Duplicates are removed so that many copies of one type show as a single
                     // line.
-                    revitList.Distinct().ForEach(o => cpdia.ViewModel.Children.Add(new FilterItemModelView
+                    revitList.Distinct().ForEach(o => copyDialog.ViewModel.Children.Add(new FilterItemModelView
                     {
                         Title = o
                     }));
 
                     AskUser("Family and Type", "List of Selected Families and Types", ViewButtons.Close,
-                        MessageIcon.Information, cpdia);
+                        MessageIcon.Information, copyDialog);
                 }
                 else
                 {
@@ -477,7 +477,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
         internal void Platform_IssueSummeryLoaded_Revit()
         {
             SAVisibility = Visibility.Collapsed;
-            issueSumView.gridparent.ColumnDefinitions[0].Width = new GridLength(1, GridUnitType.Auto);
+            issueSumView.gridparent.ColumnDefinitions[0].Width = GridLength.Auto;
         }
 
         public IssueControlViewModel IssueControlContext { get; set; }
@@ -535,7 +535,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
             set => SetValue(value);
         }
 
-        private System.Timers.Timer _t = new System.Timers.Timer();
+        private System.Timers.Timer _statusNoteTimer = new System.Timers.Timer();
         private Communicator _comm = new Communicator();
 
         public ObservableRangeCollection<ProjectViewModel> ProjectList { get; set; } = new ObservableRangeCollection<ProjectViewModel>();
@@ -547,7 +547,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
         public IssueSummaryViewModel(FrameworkElement uc) : base(uc)
         {
-            _t.Interval = 10000;
+            _statusNoteTimer.Interval = 10000;
 
             ProjectList.Add(new ProjectViewModel { Title = "Recent Projects", IsVisible = false });
 
@@ -935,17 +935,17 @@ namespace Daldevik.Core.Mvvm.ViewModels
         public void SetStatusNote(string message)
         {
             StatusNote = message;
-            _t.Start();
-            _t.Elapsed += T_Tick;
+            _statusNoteTimer.Start();
+            _statusNoteTimer.Elapsed += StatusNoteTimer_Elapsed;
         }
 
         /// <summary>
         /// Runs on a timer thread, not the UI thread, and clears the note.
         /// </summary>
-        private void T_Tick(object sender, EventArgs e)
+        private void StatusNoteTimer_Elapsed(object sender, EventArgs e)
         {
-            _t.Elapsed -= T_Tick;
-            _t.Stop();
+            _statusNoteTimer.Elapsed -= StatusNoteTimer_Elapsed;
+            _statusNoteTimer.Stop();
             StatusNote = "";
         }
 
@@ -1429,8 +1429,6 @@ namespace Daldevik.Core.Mvvm.ViewModels
 
             SwitchesViewModel.Reset();
 
-            var pdfDoc = pdfPath;
-
             var query = new QueryCondition();
             query.Condition.And(nameof(PdfDocument.FileName), fileName);
             var docsInDB = Globals.DBManager.GetModels<PdfDocument>(query).ToList();
@@ -1494,7 +1492,7 @@ namespace Daldevik.Core.Mvvm.ViewModels
             pdfDocModel.FileName = fileName;
             pdfDocModel.SourcePath = sourcePdfPath;
             pdfDocModel.PdfBinary = null;
-            pdfDocModel.SetPdfDocument(pdfDoc);
+            pdfDocModel.SetPdfDocument(pdfPath);
             pdfDocModel.Save();
 
             IsBusy = false;
