@@ -26,22 +26,22 @@ namespace MelbeNix.Licensing
         /// </summary>
         public static VersionsModel GetVersions(string url)
         {
-            VersionsModel m = new VersionsModel();
+            VersionsModel versions = new VersionsModel();
 
             try
             {
-                using (WebClient X = new WebClient())
+                using (WebClient client = new WebClient())
                 {
                     // The service URL is expected to contain "service.asmx"; that segment is
                     // replaced to reach the version endpoint.
-                    string Json = X.DownloadString(url.Replace("service.asmx", "activate/service2000.asmx/CheckVersion"));
-                    if (!string.IsNullOrEmpty(Json))
+                    string reply = client.DownloadString(url.Replace("service.asmx", "activate/service2000.asmx/CheckVersion"));
+                    if (!string.IsNullOrEmpty(reply))
                     {
                         XmlDocument doc = new XmlDocument();
                         // With no resolver, external entities and DTDs in the response are not
                         // fetched.
                         doc.XmlResolver = null;
-                        doc.LoadXml(Json);
+                        doc.LoadXml(reply);
                         // Only top-level nodes are examined. The JSON text is expected inside a
                         // root "string" element.
                         foreach (XmlNode node in doc.ChildNodes)
@@ -50,7 +50,7 @@ namespace MelbeNix.Licensing
                             {
                                 MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(node.InnerText));
                                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(VersionsModel));
-                                m = ser.ReadObject(ms) as VersionsModel;
+                                versions = ser.ReadObject(ms) as VersionsModel;
                                 ms.Close();
                             }
                         }
@@ -62,7 +62,7 @@ namespace MelbeNix.Licensing
 
             }
 
-            return m;
+            return versions;
         }
     }
 }
