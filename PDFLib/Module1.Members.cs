@@ -1,5 +1,5 @@
 using System;
-using i;
+using CrtImplementationDetails;
 
 namespace PDFLib
 {

@@ -52,7 +52,7 @@ namespace PDFLib
     }
 }
 
-namespace i
+namespace CrtImplementationDetails
 {
     internal enum Progress { None }
     internal enum __scrt_native_startup_state { __scrt_is_not_initialized }

@@ -5,7 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using i;
+using CrtImplementationDetails;
 
 namespace PDFLib
 {
@@ -1087,7 +1087,7 @@ namespace PDFLib
         /// keeps its old contents.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool abl(PDFAnnotation* a, PDFDictionary* res)
+        internal static unsafe bool PDFAnnotation_getAnnotDictionary(PDFAnnotation* a, PDFDictionary* res)
         {
             bool result = false;
             ulong num = (ulong)(*(long*)a);
@@ -1110,7 +1110,7 @@ namespace PDFLib
         /// so a failed load leaves the slot empty instead of holding an older handle. Returns 1 on
         /// success and 0 on failure.
         /// </summary>
-        internal static unsafe int adg(PDFDocument* a, byte* buffer, int size)
+        internal static unsafe int PDFDocument_loadFromMemory(PDFDocument* a, byte* buffer, int size)
         {
             int result = 0;
             // ade runs before the new handle is written over the slot, so it still sees the
@@ -1134,7 +1134,7 @@ namespace PDFLib
         /// is returned and res is left unchanged.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool adj(PDFDocument* a, PDFDictionary* res)
+        internal static unsafe bool PDFDocument_getRootDictionary(PDFDocument* a, PDFDictionary* res)
         {
             bool result = false;
             ulong num = (ulong)(*(long*)a);
@@ -1156,26 +1156,26 @@ namespace PDFLib
         /// the buffer size in bytes. It is 0 for a null bitmap, an unsupported format, a null
         /// buffer, or a null pixelbuf, and in those cases *bpp and *pixelbuf are left as they were.
         /// </summary>
-        internal static unsafe ulong ads(void* bmp, int* width, int* height, int* stride, int* bpp, void** pixelbuf)
+        internal static unsafe ulong getBitmapInfo(void* bmp, int* width, int* height, int* stride, int* bpp, void** pixelbuf)
         {
-            ulong num = 0uL;
+            ulong result = 0uL;
             if (bmp != null)
             {
                 *width = FPDFBitmap_GetWidth((fpdf_bitmap_t__*)bmp);
                 *height = FPDFBitmap_GetHeight((fpdf_bitmap_t__*)bmp);
                 *stride = FPDFBitmap_GetStride((fpdf_bitmap_t__*)bmp);
-                int num2 = FPDFBitmap_GetFormat((fpdf_bitmap_t__*)bmp);
+                int format = FPDFBitmap_GetFormat((fpdf_bitmap_t__*)bmp);
                 // Only PDFium's BGR (2), BGRx (3) and BGRA (4) formats pass, so a grayscale bitmap
                 // returns 0. Formats 3 and 4 both report 32 bits per pixel because each pixel
                 // takes four bytes, even when the fourth is unused.
-                if (num2 == 4 || num2 == 3 || num2 == 2)
+                if (format == 4 || format == 3 || format == 2)
                 {
                     *bpp = 32;
                     // The size is height times stride, not width times bpp, so it includes any row
                     // padding. For example, height 100 and stride 400 give 40000 bytes. It is
                     // computed before bpp is known because it does not depend on it.
-                    ulong num3 = (ulong)(*height * *stride);
-                    if (num2 == 2)
+                    ulong bufferSize = (ulong)(*height * *stride);
+                    if (format == 2)
                     {
                         *bpp = 24;
                     }
@@ -1185,11 +1185,11 @@ namespace PDFLib
                     if (ptr != null && pixelbuf != null)
                     {
                         *pixelbuf = ptr;
-                        num = num3;
+                        result = bufferSize;
                     }
                 }
             }
-            return num;
+            return result;
         }
 
         internal static unsafe void adv(std.cn* a)
@@ -1628,7 +1628,7 @@ namespace PDFLib
             return (sbyte*)result;
         }
 
-        internal static unsafe void atb(std.cf* a, PDFAnnotation* A_0, PDFAnnotation* A_1)
+        internal static unsafe void atb(std.cf* a, PDFAnnotation* _First, PDFAnnotation* _Last)
         {
         }
 
@@ -1737,7 +1737,7 @@ namespace PDFLib
             return (tpdfgeometry*)((num >= 4096) ? asp(num) : ((num != 0) ? @new(num) : null));
         }
 
-        internal static unsafe void aub(std.dh* a, tpdfpath* A_0, tpdfpath* A_1)
+        internal static unsafe void aub(std.dh* a, tpdfpath* _First, tpdfpath* _Last)
         {
         }
 
@@ -2132,7 +2132,7 @@ namespace PDFLib
             // vx holds a GCHandle as a raw pointer, and null means no handle has been set.
             if (vx != null)
             {
-                return (ValueType)GCHandle.FromIntPtr(new IntPtr(vx));
+                return GCHandle.FromIntPtr(new IntPtr(vx));
             }
             return null;
         }
@@ -2202,9 +2202,8 @@ namespace PDFLib
         [DebuggerStepThrough]
         internal static unsafe int _initatexit_m()
         {
-            bool flag = true;
             int result = 0;
-            if (ayg() == flag)
+            if (ayg())
             {
                 // 256 bytes hold 32 entries of 8 bytes each, which is why the size is set to 32.
                 // The start pointer is stored encoded with EncodePointer, and start equal to end
@@ -2223,8 +2222,7 @@ namespace PDFLib
         [DebuggerStepThrough]
         internal static unsafe int _initatexit_app_domain()
         {
-            bool flag = true;
-            if (ayg() == flag)
+            if (ayg())
             {
                 // Same 32-entry, 256-byte list for the per-domain exit callbacks. Unlike
                 // _initatexit_m, this returns 1 even if ayg fails.
